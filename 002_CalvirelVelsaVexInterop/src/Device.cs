@@ -111,6 +111,13 @@ namespace Calvirel.VelsaVex.Interop {
         DIGCF_DEVICEINTERFACE = 0x00000010
     }
 
+    /// <summary>
+    /// CONFIGRET values of the configuration manager calls.
+    /// </summary>
+    public enum CR_Codes : int {
+        CR_SUCCESS = 0x00000000
+    }
+
     public enum DEV_NOTIFICATION_HANDLE : int {
         DEVICE_NOTIFY_WINDOW_HANDLE = 0x00000000,
         DEVICE_NOTIFY_SERVICE_HANDLE = 0x00000001

@@ -293,7 +293,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = string.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.DeviceDesc;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_DEVICEDESC;
                 // Same lazy pattern as the other registry properties: first read queries the class
                 // and stores the result, later reads use the cached value.
                 if (m_properties.ContainsKey(property))
@@ -369,7 +369,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 ICollection<string> value = null;
-                DeviceRegistryProperty property = DeviceRegistryProperty.HardwareId;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_HARDWAREID;
                 // Multi-string property; the returned collection object itself is cached and
                 // handed to every caller.
                 if (m_properties.ContainsKey(property))
@@ -394,7 +394,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = string.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.LocationInformation;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_LOCATION_INFORMATION;
                 if (m_properties.ContainsKey(property))
                 {
                     value = (string)m_properties[property];
@@ -416,7 +416,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = String.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.ClassGuid;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_CLASSGUID;
                 // The GUID is cached as its registry string and parsed again on each read.
                 if (m_properties.ContainsKey(property))
                 {
@@ -442,7 +442,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = String.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.Class;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_CLASS;
                 if (m_properties.ContainsKey(property))
                 {
                     // Cached class name string, as read from the registry on first access.
@@ -468,7 +468,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 ICollection<string> value = null;
-                DeviceRegistryProperty property = DeviceRegistryProperty.CompatibleIds;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_COMPATIBLEIDS;
                 // Same caching as HardwareID, a shared collection per instance.
                 if (m_properties.ContainsKey(property))
                 {
@@ -494,7 +494,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = string.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.Driver;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_DRIVER;
                 // Driver value is read once per instance and then served from the cache.
                 if (m_properties.ContainsKey(property))
                 {
@@ -517,7 +517,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 string value = string.Empty;
-                DeviceRegistryProperty property = DeviceRegistryProperty.Service;
+                DeviceRegistryProperty property = DeviceRegistryProperty.SPDRP_SERVICE;
                 // Service name is read once per instance and then served from the cache.
                 if (m_properties.ContainsKey(property))
                 {

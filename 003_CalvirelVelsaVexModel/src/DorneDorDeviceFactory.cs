@@ -19,7 +19,7 @@ namespace Calvirel.VelsaVex.Model
         public static IBGirlsDevice[] Load()
         {
             DeviceClass deviceClass =
-                new DeviceClass(Device.VOL_DEVICE_CLASS_GUID);
+                new DeviceClass(Interop.Device.VOL_DEVICE_CLASS_GUID);
             
             IDevice[] foundDevices = deviceClass.GetDevices(DorneDorDevice.HARDWARE_ID);
 

@@ -59,7 +59,7 @@ namespace Calvirel.VelsaVex.Model
         {
             // Only WM_DEVICECHANGE is accepted, so for any constructed instance
             // IsDeviceChangeMessage is always true.
-            if (m.Msg != (int)WindowsMessage.DEVICECHANGE)
+            if (m.Msg != Interop.Device.WM_DEVICECHANGE)
             {
                 throw new NotImplementedException("non-WM_DEVICECHANGE message are not implemented");
             }
@@ -85,7 +85,7 @@ namespace Calvirel.VelsaVex.Model
             get 
             {
                 // Kept as a check even though the constructor already enforces it.
-                return m_msg.Msg == (int)WindowsMessage.DEVICECHANGE;                
+                return m_msg.Msg == Interop.Device.WM_DEVICECHANGE;                
             }
         }
 
@@ -121,7 +121,7 @@ namespace Calvirel.VelsaVex.Model
             get
             {
                 // For WM_DEVICECHANGE, WParam holds the event code.
-                return (m_msg.WParam.ToInt32() == (int)WindowsMessage.WM_DEVICECHANGE_EVENTS.DEVICEARRIVAL);
+                return (m_msg.WParam.ToInt32() == (int)DBT_DEVICE_EVENT.DBT_DEVICE_ARRIVAL);
             }
         }
 
@@ -132,7 +132,7 @@ namespace Calvirel.VelsaVex.Model
         {
             get
             {
-                return (m_msg.WParam.ToInt32() == (int)WindowsMessage.WM_DEVICECHANGE_EVENTS.DEVICEREMOVECOMPLETE);
+                return (m_msg.WParam.ToInt32() == (int)DBT_DEVICE_EVENT.DBT_DEVICE_REMOVE_COMPLETE);
             }
         }
 

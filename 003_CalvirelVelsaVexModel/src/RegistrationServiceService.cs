@@ -316,4 +316,265 @@ namespace Calvirel.VelsaVex.Model {
             }
         }
     }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://ws.user.service.example")]
+    public class RegisterProductOwnerRequest {
+        
+        private string registrationCodeField;
+        
+        private string screenNameField;
+        
+        private string passwordField;
+        
+        private System.Nullable<int> secretQuestionIdField;
+        
+        private string answerField;
+        
+        private System.Nullable<int> ageGroupIdField;
+        
+        private System.Nullable<bool> existingUserField;
+        
+        private string hashedRegistrationCodeField;
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string registrationCode {
+            get {
+                return this.registrationCodeField;
+            }
+            set {
+                this.registrationCodeField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string screenName {
+            get {
+                return this.screenNameField;
+            }
+            set {
+                this.screenNameField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string password {
+            get {
+                return this.passwordField;
+            }
+            set {
+                this.passwordField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public System.Nullable<int> secretQuestionId {
+            get {
+                return this.secretQuestionIdField;
+            }
+            set {
+                this.secretQuestionIdField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string answer {
+            get {
+                return this.answerField;
+            }
+            set {
+                this.answerField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public System.Nullable<int> ageGroupId {
+            get {
+                return this.ageGroupIdField;
+            }
+            set {
+                this.ageGroupIdField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public System.Nullable<bool> existingUser {
+            get {
+                return this.existingUserField;
+            }
+            set {
+                this.existingUserField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string hashedRegistrationCode {
+            get {
+                return this.hashedRegistrationCodeField;
+            }
+            set {
+                this.hashedRegistrationCodeField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://ws.user.service.example")]
+    public class RegisterProductOwnerResponse {
+        
+        private string[] messagesField;
+        
+        private string statusField;
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string[] messages {
+            get {
+                return this.messagesField;
+            }
+            set {
+                this.messagesField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string status {
+            get {
+                return this.statusField;
+            }
+            set {
+                this.statusField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://ws.user.service.example")]
+    public class MakeBestFriendsRequest {
+        
+        private string ownerScreenNameField;
+        
+        private string ownerPasswordField;
+        
+        private string friendScreenNameField;
+        
+        private string friendHashedRegistrationCodeField;
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string ownerScreenName {
+            get {
+                return this.ownerScreenNameField;
+            }
+            set {
+                this.ownerScreenNameField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string ownerPassword {
+            get {
+                return this.ownerPasswordField;
+            }
+            set {
+                this.ownerPasswordField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string friendScreenName {
+            get {
+                return this.friendScreenNameField;
+            }
+            set {
+                this.friendScreenNameField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string friendHashedRegistrationCode {
+            get {
+                return this.friendHashedRegistrationCodeField;
+            }
+            set {
+                this.friendHashedRegistrationCodeField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://ws.user.service.example")]
+    public class MakeBestFriendsResponse {
+        
+        private string[] messagesField;
+        
+        private string statusField;
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string[] messages {
+            get {
+                return this.messagesField;
+            }
+            set {
+                this.messagesField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string status {
+            get {
+                return this.statusField;
+            }
+            set {
+                this.statusField = value;
+            }
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://ws.user.service.example")]
+    public class SecretQuestion {
+        
+        private System.Nullable<int> idField;
+        
+        private string questionField;
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public System.Nullable<int> id {
+            get {
+                return this.idField;
+            }
+            set {
+                this.idField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.SoapElementAttribute(IsNullable=true)]
+        public string question {
+            get {
+                return this.questionField;
+            }
+            set {
+                this.questionField = value;
+            }
+        }
+    }
 }
