@@ -25,10 +25,10 @@ namespace Calvirel.VelsaVex.Interop {
         public static extern bool ReleaseCapture();
 
         [DllImport("shell32", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern int SHCreateQueryCancelAutoPlayMoniker(ref IMoniker ppmoniker);
+        public static extern int SHCreateQueryCancelAutoPlayMoniker(out IMoniker ppmoniker);
 
         [DllImport("ole32", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern int CreateBindCtx(uint reserved, ref IBindCtx ppbc);
+        public static extern int CreateBindCtx(uint reserved, out IBindCtx ppbc);
     }
     #endregion
 

@@ -171,7 +171,7 @@ namespace Calvirel.VelsaVex.Tray
             int hr;
 
             // Get the binding context
-            if (0 != (hr = Interop.Windows.CreateBindCtx(0, ref ctx)))
+            if (0 != (hr = Interop.Windows.CreateBindCtx(0, out ctx)))
             {
                 Trace.Error("Failed to create the bind context with error: {0}", hr.ToString());
             }
@@ -182,7 +182,7 @@ namespace Calvirel.VelsaVex.Tray
 
             // Create an instance of the QueryCancelAutoPlay moniker
             IMoniker moniker = null;
-            if (0 != (hr = Interop.Windows.SHCreateQueryCancelAutoPlayMoniker(ref moniker)))
+            if (0 != (hr = Interop.Windows.SHCreateQueryCancelAutoPlayMoniker(out moniker)))
             {
                 Trace.Error("Failed to create a QueryCancelAutoPlay moniker with error: {0}", hr.ToString());
             }

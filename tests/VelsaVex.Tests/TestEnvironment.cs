@@ -13,8 +13,12 @@ namespace Calvirel.VelsaVex.Tests
         public const string KeyPath = @"Software\Calvirel\VelsaVex";
         public static readonly string Root = "/tmp/velsavex-tests";
 
+        public const string ToyName = @"USBSTOR#Disk&Ven_Calvirel&Prod_VelsaVex#TOY1&0";
+        public static readonly string Toys = Path.Combine(Root, "toys");
+
         static TestEnvironment()
         {
+            Environment.SetEnvironmentVariable("VELSAVEX_TOY_DIR", Toys);
             foreach (TraceListener listener in Debug.Listeners)
             {
                 DefaultTraceListener defaultListener = listener as DefaultTraceListener;
@@ -23,6 +27,17 @@ namespace Calvirel.VelsaVex.Tests
                     defaultListener.AssertUiEnabled = false;
                 }
             }
+        }
+
+        /// <summary>Unplugs every drive; with toy, plugs the toy in and returns its folder.</summary>
+        public static string PlugIn(bool toy)
+        {
+            if (Directory.Exists(Toys))
+            {
+                Directory.Delete(Toys, true);
+            }
+            Directory.CreateDirectory(Toys);
+            return toy ? Directory.CreateDirectory(Path.Combine(Toys, ToyName)).FullName : null;
         }
 
         /// <summary>Empties the program's registry key.</summary>
