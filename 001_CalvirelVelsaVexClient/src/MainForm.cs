@@ -849,7 +849,7 @@ namespace Calvirel.VelsaVex.Client
                         StringBuilder sb = new StringBuilder();
                         foreach (string m in resp.messages )
                         {
-                            sb.AppendLine(m);
+                            sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
                         ShowError("Dornedor.Win.Err.Generic", sb.ToString());
@@ -1000,7 +1000,7 @@ namespace Calvirel.VelsaVex.Client
                         StringBuilder sb = new StringBuilder();
                         foreach (string m in resp.messages)
                         {
-                            sb.AppendLine(m);
+                            sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
                         ShowError("Dornedor.Win.Err.Generic", sb.ToString());
@@ -1256,7 +1256,7 @@ namespace Calvirel.VelsaVex.Client
                         StringBuilder sb = new StringBuilder();
                         foreach (string m in resp.messages)
                         {
-                            sb.AppendLine(m);
+                            sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
                         ShowError("Dornedor.Win.Err.Generic", sb.ToString());
