@@ -249,7 +249,7 @@ int ReleaseCapture(void) { capture = NULL; return 1; }
 /* ---- user32: device notification ---- */
 
 typedef struct { unsigned long window; unsigned char guid[16]; } LISTENER;
-static LISTENER listeners[32];
+static LISTENER listeners[256];
 static int listener_count;
 static Display *display;
 static int (*previous_handler)(Display *, XErrorEvent *);
@@ -331,7 +331,7 @@ void *RegisterDeviceNotification(void *hwnd, const char *filter, int flags)
         pthread_t thread;
         pthread_create(&thread, NULL, watch, NULL);
     }
-    if (listener_count < 32) {
+    if (listener_count < 256) {
         listeners[listener_count].window = (unsigned long)hwnd;
         memcpy(listeners[listener_count].guid, filter + 12, 16);
         listener_count++;

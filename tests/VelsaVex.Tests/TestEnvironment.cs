@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using Microsoft.Win32;
 
 namespace Calvirel.VelsaVex.Tests
@@ -18,26 +20,54 @@ namespace Calvirel.VelsaVex.Tests
 
         static TestEnvironment()
         {
+            Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("VELSAVEX_TOY_DIR", Toys);
-            foreach (TraceListener listener in Debug.Listeners)
+        }
+
+        private static bool s_entered;
+
+        /// <summary>
+        /// The client finds its movie beside the entry assembly, which the test host does not
+        /// have: an empty program is run in this domain to be it.
+        /// </summary>
+        public static void EnterAsProgram()
+        {
+            if (s_entered)
             {
-                DefaultTraceListener defaultListener = listener as DefaultTraceListener;
-                if (defaultListener != null)
-                {
-                    defaultListener.AssertUiEnabled = false;
-                }
+                return;
             }
+            AssemblyBuilder program = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("TestEntry"), AssemblyBuilderAccess.Save, Root);
+            TypeBuilder type = program.DefineDynamicModule("TestEntry.exe", "TestEntry.exe").DefineType("TestEntry", TypeAttributes.Public);
+            MethodBuilder main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            type.CreateType();
+            program.SetEntryPoint(main);
+            program.Save("TestEntry.exe");
+            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Root, "TestEntry.exe"));
+            s_entered = true;
         }
 
         /// <summary>Unplugs every drive; with toy, plugs the toy in and returns its folder.</summary>
         public static string PlugIn(bool toy)
         {
-            if (Directory.Exists(Toys))
+            if (Directory.Exists(Toys) && Directory.GetDirectories(Toys).Length > 0)
             {
                 Directory.Delete(Toys, true);
+                // Long enough for the stand-in to see the drives go.
+                System.Threading.Thread.Sleep(500);
             }
             Directory.CreateDirectory(Toys);
             return toy ? Directory.CreateDirectory(Path.Combine(Toys, ToyName)).FullName : null;
+        }
+
+        /// <summary>A program that leaves the file marker behind when it runs.</summary>
+        public static string Program(string name, string marker)
+        {
+            string path = Path.Combine(Root, name);
+            File.WriteAllText(path, "#!/bin/sh\ntouch '" + marker + "'\n");
+            Process.Start("chmod", "+x '" + path + "'").WaitForExit();
+            File.Delete(marker);
+            return path;
         }
 
         /// <summary>Empties the program's registry key.</summary>
