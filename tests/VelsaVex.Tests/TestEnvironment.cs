@@ -21,6 +21,12 @@ namespace Calvirel.VelsaVex.Tests
         static TestEnvironment()
         {
             Directory.CreateDirectory(Root);
+            // The first web service proxy hands Mono's configuration to System.Web, which in this
+            // test host no longer sees the tests' appSettings; the client's own system is put back.
+            FieldInfo system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            object clientSystem = system.GetValue(null);
+            new Model.RegistrationServiceService().Dispose();
+            system.SetValue(null, clientSystem);
             Environment.SetEnvironmentVariable("VELSAVEX_TOY_DIR", Toys);
         }
 
@@ -68,6 +74,32 @@ namespace Calvirel.VelsaVex.Tests
             Process.Start("chmod", "+x '" + path + "'").WaitForExit();
             File.Delete(marker);
             return path;
+        }
+
+        /// <summary>Starts a stand-in server of stubs/ (python3) and waits until it listens.</summary>
+        public static Process StartServer(string script, int port, string arguments = "")
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(folder, "stubs")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd('/'));
+            }
+            Process server = Process.Start(new ProcessStartInfo("python3",
+                string.Format("\"{0}\" {1} {2}", Path.Combine(folder, "stubs", script), port, arguments)) { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                    return server;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+            server.Kill();
+            throw new InvalidOperationException(script + " did not start");
         }
 
         /// <summary>Empties the program's registry key.</summary>
