@@ -124,8 +124,7 @@ namespace Calvirel.VelsaVex.Updater
                 }
 
                 // download the new version only if it doesn't exist
-                string destFile = m_directoryPath + "\\" + FileName;
-                destFile = destFile.Replace("/", " ").Replace("%20", " ");
+                string destFile = m_directoryPath + "\\" + FileName.Replace("/", " ").Replace("%20", " ");
                 if (!File.Exists(destFile))
                 {
                     // prepare http read request

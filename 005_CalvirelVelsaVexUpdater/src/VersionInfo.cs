@@ -46,14 +46,15 @@ namespace Calvirel.VelsaVex.Updater
             req.ContentType = "application/x-www-form-urlencoded";
             req.ContentLength = versionCheck.Length;
 
-            Stream requestStream = req.GetRequestStream();
-            requestStream.Write(versionCheck, 0, versionCheck.Length);
-            requestStream.Close();
-
             HttpWebResponse res = null;
             Stream stream = null;
             try
             {
+                // Sending the request connects to the server, so its failures are handled below.
+                Stream requestStream = req.GetRequestStream();
+                requestStream.Write(versionCheck, 0, versionCheck.Length);
+                requestStream.Close();
+
                 // send request 
                 res = (HttpWebResponse)req.GetResponse();
                 stream = res.GetResponseStream();

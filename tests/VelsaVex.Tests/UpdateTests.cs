@@ -1,0 +1,98 @@
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using AxShockwaveFlashObjects;
+using Calvirel.VelsaVex.Client;
+using Calvirel.VelsaVex.Updater;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Calvirel.VelsaVex.Tests
+{
+    public class UpdateTests
+    {
+        const int Port = 8732;
+        const string Url = "http://127.0.0.1:8732/autoupdate/AutoUpdate.asp";
+
+        static string Installers()
+        {
+            string folder = Path.Combine(TestEnvironment.Root, "installers");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void UpdateIsNeededForANewerMajorOrMinorVersionOnly()
+        {
+            using (RegistryKey key = TestEnvironment.ResetKey())
+            {
+                key.SetValue("Version", "1.2.3");
+            }
+            string folder = Installers();
+            using (Process server = TestEnvironment.StartServer("update/server.py", Port, folder))
+            {
+                try
+                {
+                    Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.2.9.exe"), "");
+                    Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.3.0.exe"), "");
+                    Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
+                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-2.0.0.exe"), "");
+                    Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void DownloaderSavesTheInstallerInTheUpdateFolder()
+        {
+            string folder = Installers();
+            File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.1.0.exe"), "installer");
+            string updates = Path.Combine(TestEnvironment.Root, "update");
+            if (Directory.Exists(updates))
+            {
+                Directory.Delete(updates, true);
+            }
+            using (Process server = TestEnvironment.StartServer("update/server.py", Port, folder))
+            {
+                try
+                {
+                    FileDownloader downloader = new FileDownloader("http://127.0.0.1:8732/files/VelsaVexSetup-1.1.0.exe", updates);
+                    Thread download = new Thread(downloader.StartDownload);
+                    download.Start();
+                    download.Join();
+                    Assert.True(downloader.m_isDownloadSuccessful);
+                }
+                finally
+                {
+                    server.Kill();
+                }
+            }
+            Assert.Equal("installer", File.ReadAllText(Path.Combine(updates, "VelsaVexSetup-1.1.0.exe")));
+        }
+
+        [Fact]
+        public void UpdateWithTheServerDownShowsTheServersError()
+        {
+            using (RegistryKey key = TestEnvironment.ResetKey())
+            {
+                key.SetValue("Version", "1.0.0");
+            }
+            AxShockwaveFlash player;
+            using (MainForm form = ClientTests.Client(out player))
+            {
+                player.Type("DorneDor.Application.Update");
+                Assert.StartsWith("Common.ShowError(Dornedor.Win.Warn.Generic, Cannot reach VelsaVex update server.", player.Calls[player.Calls.Length - 1]);
+            }
+        }
+    }
+}
