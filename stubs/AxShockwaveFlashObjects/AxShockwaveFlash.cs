@@ -40,6 +40,7 @@ namespace AxShockwaveFlashObjects
         {
             m_input.Dock = DockStyle.Top;
             m_list.Dock = DockStyle.Fill;
+            m_list.IntegralHeight = false;
             m_input.KeyDown += delegate(object sender, KeyEventArgs e)
             {
                 if (e.KeyCode == Keys.Enter)

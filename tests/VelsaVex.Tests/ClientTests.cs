@@ -75,6 +75,29 @@ namespace Calvirel.VelsaVex.Tests
         }
 
         [Fact]
+        public void SecondStartOpensNoSecondWindow()
+        {
+            TestEnvironment.ResetKey().Close();
+            string client = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Calvirel.VelsaVex.Client.exe");
+            using (System.Diagnostics.Process first = System.Diagnostics.Process.Start("mono", "\"" + client + "\""))
+            {
+                try
+                {
+                    System.Threading.Thread.Sleep(4000);
+                    using (System.Diagnostics.Process second = System.Diagnostics.Process.Start("mono", "\"" + client + "\""))
+                    {
+                        Assert.True(second.WaitForExit(20000));
+                    }
+                    Assert.False(first.HasExited);
+                }
+                finally
+                {
+                    first.Kill();
+                }
+            }
+        }
+
+        [Fact]
         public void WelcomeFlowFollowsTheToy()
         {
             TestEnvironment.PlugIn(false);

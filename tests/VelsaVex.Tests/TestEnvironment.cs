@@ -91,15 +91,22 @@ namespace Calvirel.VelsaVex.Tests
                 try
                 {
                     new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
-                    return server;
+                    if (!server.HasExited)
+                    {
+                        return server;
+                    }
+                    break;
                 }
                 catch (System.Net.Sockets.SocketException)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
             }
-            server.Kill();
-            throw new InvalidOperationException(script + " did not start");
+            if (!server.HasExited)
+            {
+                server.Kill();
+            }
+            throw new InvalidOperationException(script + " did not start on port " + port);
         }
 
         /// <summary>Empties the program's registry key.</summary>
