@@ -201,6 +201,43 @@ namespace Calvirel.VelsaVex.Tests
             }
         }
 
+        [Fact]
+        public void WindowHelpAndAboutActions()
+        {
+            AxShockwaveFlash player;
+            using (MainForm form = Client(out player))
+            {
+                form.Show();
+                player.Type("BGrils.Application.BeginClickMove");
+                Assert.Equal(form.Handle, Interop.Windows.GetCapture());
+                player.Type("BGrils.Application.EndClickMove");
+                Assert.Equal(IntPtr.Zero, Interop.Windows.GetCapture());
+
+                player.Type("DorneDor.Application.Help");
+                Assert.Equal("Application.OpenHelpScreen()", Last(player));
+
+                string about = null;
+                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+                closer.Interval = 200;
+                closer.Tick += delegate
+                {
+                    foreach (System.Windows.Forms.Form open in System.Windows.Forms.Application.OpenForms)
+                    {
+                        if (open is AboutForm)
+                        {
+                            about = open.Text;
+                            open.Close();
+                            return;
+                        }
+                    }
+                };
+                closer.Start();
+                player.Type("DorneDor.Screen.Options.About");
+                closer.Dispose();
+                Assert.StartsWith("About ", about);
+            }
+        }
+
         [Theory]
         [InlineData("DorneDor.Screen.UserType.SubmitNew", "ABCDE")]
         [InlineData("DorneDor.Screen.UserType.SubmitOld", "ABCDE")]
