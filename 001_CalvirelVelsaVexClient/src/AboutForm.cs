@@ -12,7 +12,7 @@ namespace Calvirel.VelsaVex.Client
         public AboutForm()
         {
             Label label = new Label();
-            label.Text = string.Format("{0}\nVersion {1}", Application.ProductName, Application.ProductVersion);
+            label.Text = string.Format("{0}\nVersion {1}", Application.ProductName, typeof(AboutForm).Assembly.GetName().Version.ToString(3));
             label.Location = new Point(12, 12);
             label.Size = new Size(260, 40);
 
