@@ -15,6 +15,9 @@ namespace Calvirel.VelsaVex.Tests
         public void FactoryFindsTheToyAndNotOtherDrives()
         {
             TestEnvironment.PlugIn(false);
+            Directory.Delete(TestEnvironment.Toys);
+            Assert.Empty(DorneDorDeviceFactory.Load());
+            TestEnvironment.PlugIn(false);
             Assert.Empty(DorneDorDeviceFactory.Load());
             Directory.CreateDirectory(Path.Combine(TestEnvironment.Toys, @"USBSTOR#Disk&Ven_Other&Prod_Stick#X9&0"));
             Assert.Empty(DorneDorDeviceFactory.Load());

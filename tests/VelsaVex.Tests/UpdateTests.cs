@@ -70,6 +70,9 @@ namespace Calvirel.VelsaVex.Tests
                     Thread download = new Thread(downloader.StartDownload);
                     download.Start();
                     download.Join();
+                    // The downloader ends its thread with Application.ExitThread, which Mono posts
+                    // as a quit to this thread's windows: take it before the next dialog does.
+                    System.Windows.Forms.Application.DoEvents();
                     Assert.True(downloader.m_isDownloadSuccessful);
                 }
                 finally
