@@ -37,7 +37,7 @@ namespace Calvirel.VelsaVex.Model
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }
-            IntPtr interfaceData = IntPtr.Zero;
+            IntPtr interfaceData = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SP_DEVICE_INTERFACE_DATA)));
             try
             {
                 for (uint index = 0; ; index++)
@@ -53,8 +53,6 @@ namespace Calvirel.VelsaVex.Model
                         }
                         throw new Win32Exception(error);
                     }
-                    Memory.Free(interfaceData);
-                    interfaceData = Marshal.AllocHGlobal(Marshal.SizeOf(itf));
                     Marshal.StructureToPtr(itf, interfaceData, false);
 
                     SP_DEVINFO_DATA devInfo = new SP_DEVINFO_DATA();

@@ -75,14 +75,10 @@ namespace Calvirel.VelsaVex.Model
                     key.SetValue(name, value);
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (e is UnauthorizedAccessException || e is SecurityException || e is IOException || e is ArgumentException)
             {
-                if (e is UnauthorizedAccessException || e is SecurityException || e is IOException || e is ArgumentException)
-                {
-                    Trace.Error("Failed to write " + name + " to the registry", e);
-                    throw new RegistryException("Failed to write " + name + " to the registry", e);
-                }
-                throw;
+                Trace.Error("Failed to write " + name + " to the registry", e);
+                throw new RegistryException("Failed to write " + name + " to the registry", e);
             }
         }
     }
