@@ -40,7 +40,7 @@ namespace Calvirel.VelsaVex.Tests
             }
         }
 
-        static string[] StartScreen(string toy)
+        static string[] StartScreen()
         {
             AxShockwaveFlash player;
             using (MainForm form = Client(out player))
@@ -55,15 +55,15 @@ namespace Calvirel.VelsaVex.Tests
         {
             TestEnvironment.ResetKey().Close();
             string toy = TestEnvironment.PlugIn(true);
-            Assert.Contains("Common.GoToScreen(WelcomeScreen, false)", StartScreen(toy));
+            Assert.Contains("Common.GoToScreen(WelcomeScreen, false)", StartScreen());
 
             RegisterOwner("CODEONE", "ownerone", toy);
-            Assert.Contains("Common.GoToScreen(MainScreen, false)", StartScreen(toy));
+            Assert.Contains("Common.GoToScreen(MainScreen, false)", StartScreen());
 
             RegisterOwner("CODETWO", "friendtwo", toy);
             TestEnvironment.ResetKey().Close();
             RegisterOwner("CODEONE", "ownerone", null);
-            string[] calls = StartScreen(toy);
+            string[] calls = StartScreen();
             if (Util.Windows.IsConnectedToInternet())
             {
                 Assert.Contains("Common.GoToScreen(BestFriendScreen, true)", calls);

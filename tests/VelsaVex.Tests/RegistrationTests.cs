@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using AxShockwaveFlashObjects;
@@ -24,17 +23,10 @@ namespace Calvirel.VelsaVex.Tests
                 Assert.True(DeviceTests.PumpUntil(() => player.Calls.Contains(
                     "Common.ShowError(Dornedor.Win.Err.WsFail, An error occurred while calling Registration Config service.)")), string.Join("\n", player.Calls));
 
-                using (Process server = TestEnvironment.StartServer("registration/server.py", Port))
+                using (TestEnvironment.StartServer("registration/server.py", Port))
                 {
-                    try
-                    {
-                        player.Type("DorneDor.Screen.UserType.New");
-                        Assert.True(DeviceTests.PumpUntil(() => player.Calls.Contains("Common.GoToScreen(NewUserScreen, true)")));
-                    }
-                    finally
-                    {
-                        server.Kill();
-                    }
+                    player.Type("DorneDor.Screen.UserType.New");
+                    Assert.True(DeviceTests.PumpUntil(() => player.Calls.Contains("Common.GoToScreen(NewUserScreen, true)")));
                 }
                 Assert.Contains("Registration.AddAgeGroup(2, 9 to 12)", player.Calls);
                 Assert.Equal(3, player.Calls.Count(c => c.StartsWith("Registration.AddAgeGroup(")));
@@ -48,37 +40,30 @@ namespace Calvirel.VelsaVex.Tests
             string toy = TestEnvironment.PlugIn(true);
             string flag = Path.Combine(toy, "bestfriend.dat");
             AxShockwaveFlash player;
-            using (Process server = TestEnvironment.StartServer("registration/server.py", Port))
+            using (TestEnvironment.StartServer("registration/server.py", Port))
             using (MainForm form = ClientTests.Client(out player))
             {
-                try
-                {
-                    player.Type("Registration.GetScreenName=short");
-                    player.Type("Registration.GetPassword=secret1");
-                    player.Type("BestFriend.GetFriendScreenName=friendtwo");
-                    player.Type("DorneDor.Screen.Friend.Submit");
-                    Assert.StartsWith("Common.ShowError(Dornedor.Win.Err.Input, Your This Name should be", player.Calls.Last());
+                player.Type("Registration.GetScreenName=short");
+                player.Type("Registration.GetPassword=secret1");
+                player.Type("BestFriend.GetFriendScreenName=friendtwo");
+                player.Type("DorneDor.Screen.Friend.Submit");
+                Assert.StartsWith("Common.ShowError(Dornedor.Win.Err.Input, Your This Name should be", player.Calls.Last());
 
-                    player.Type("Registration.GetScreenName=ownerone");
-                    player.Type("DorneDor.Screen.Friend.Submit");
-                    Assert.StartsWith("Common.ShowError(Dornedor.Win.Err.Input, This function is not available.", player.Calls.Last());
+                player.Type("Registration.GetScreenName=ownerone");
+                player.Type("DorneDor.Screen.Friend.Submit");
+                Assert.StartsWith("Common.ShowError(Dornedor.Win.Err.Input, This function is not available.", player.Calls.Last());
 
-                    ClientTests.RegisterOwner("CODETWO", "friendtwo", toy);
-                    player.Type("DorneDor.Screen.Friend.Submit");
-                    Assert.True(DeviceTests.PumpUntil(() => player.Calls.Contains("Common.GoToScreen(Greeting, true)")), string.Join("\n", player.Calls));
-                    Assert.Contains("BestFriend.SetGreetingMessage(ownerone, friendtwo)", player.Calls);
-                    Assert.True(File.Exists(flag));
+                ClientTests.RegisterOwner("CODETWO", "friendtwo", toy);
+                player.Type("DorneDor.Screen.Friend.Submit");
+                Assert.True(DeviceTests.PumpUntil(() => player.Calls.Contains("Common.GoToScreen(Greeting, true)")), string.Join("\n", player.Calls));
+                Assert.Contains("BestFriend.SetGreetingMessage(ownerone, friendtwo)", player.Calls);
+                Assert.True(File.Exists(flag));
 
-                    File.Delete(flag);
-                    player.Type("DorneDor.Screen.Friend.Submit");
-                    Assert.True(DeviceTests.PumpUntil(() => player.Calls.Last().StartsWith(
-                        "Common.ShowError(Dornedor.Win.Err.Generic, You and this friend are already Best Friends.")));
-                    Assert.False(File.Exists(flag));
-                }
-                finally
-                {
-                    server.Kill();
-                }
+                File.Delete(flag);
+                player.Type("DorneDor.Screen.Friend.Submit");
+                Assert.True(DeviceTests.PumpUntil(() => player.Calls.Last().StartsWith(
+                    "Common.ShowError(Dornedor.Win.Err.Generic, You and this friend are already Best Friends.")));
+                Assert.False(File.Exists(flag));
             }
         }
     }

@@ -76,8 +76,28 @@ namespace Calvirel.VelsaVex.Tests
             return path;
         }
 
+        /// <summary>A stand-in server of stubs/, stopped when disposed.</summary>
+        public sealed class StubServer : IDisposable
+        {
+            private readonly Process m_process;
+
+            public StubServer(Process process)
+            {
+                m_process = process;
+            }
+
+            public void Dispose()
+            {
+                if (!m_process.HasExited)
+                {
+                    m_process.Kill();
+                }
+                m_process.Dispose();
+            }
+        }
+
         /// <summary>Starts a stand-in server of stubs/ (python3) and waits until it listens.</summary>
-        public static Process StartServer(string script, int port, string arguments = "")
+        public static StubServer StartServer(string script, int port, string arguments = "")
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(folder, "stubs")))
@@ -93,7 +113,7 @@ namespace Calvirel.VelsaVex.Tests
                     new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
                     if (!server.HasExited)
                     {
-                        return server;
+                        return new StubServer(server);
                     }
                     break;
                 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using AxShockwaveFlashObjects;
@@ -33,22 +32,15 @@ namespace Calvirel.VelsaVex.Tests
                 key.SetValue("Version", "1.2.3");
             }
             string folder = Installers();
-            using (Process server = TestEnvironment.StartServer("update/server.py", Port, folder))
+            using (TestEnvironment.StartServer("update/server.py", Port, folder))
             {
-                try
-                {
-                    Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
-                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.2.9.exe"), "");
-                    Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
-                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.3.0.exe"), "");
-                    Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
-                    File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-2.0.0.exe"), "");
-                    Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
-                }
-                finally
-                {
-                    server.Kill();
-                }
+                Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+                File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.2.9.exe"), "");
+                Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+                File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.3.0.exe"), "");
+                Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
+                File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-2.0.0.exe"), "");
+                Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
             }
         }
 
@@ -62,23 +54,16 @@ namespace Calvirel.VelsaVex.Tests
             {
                 Directory.Delete(updates, true);
             }
-            using (Process server = TestEnvironment.StartServer("update/server.py", Port, folder))
+            using (TestEnvironment.StartServer("update/server.py", Port, folder))
             {
-                try
-                {
-                    FileDownloader downloader = new FileDownloader("http://127.0.0.1:8732/files/VelsaVexSetup-1.1.0.exe", updates);
-                    Thread download = new Thread(downloader.StartDownload);
-                    download.Start();
-                    download.Join();
-                    // The downloader ends its thread with Application.ExitThread, which Mono posts
-                    // as a quit to this thread's windows: take it before the next dialog does.
-                    System.Windows.Forms.Application.DoEvents();
-                    Assert.True(downloader.m_isDownloadSuccessful);
-                }
-                finally
-                {
-                    server.Kill();
-                }
+                FileDownloader downloader = new FileDownloader("http://127.0.0.1:8732/files/VelsaVexSetup-1.1.0.exe", updates);
+                Thread download = new Thread(downloader.StartDownload);
+                download.Start();
+                download.Join();
+                // The downloader ends its thread with Application.ExitThread, which Mono posts
+                // as a quit to this thread's windows: take it before the next dialog does.
+                System.Windows.Forms.Application.DoEvents();
+                Assert.True(downloader.m_isDownloadSuccessful);
             }
             Assert.Equal("installer", File.ReadAllText(Path.Combine(updates, "VelsaVexSetup-1.1.0.exe")));
         }
