@@ -8,7 +8,8 @@
  * USBSTOR#Disk&Ven_Calvirel&Prod_VelsaVex#TOY1&0; its hardware ID is that ID less the last part.
  * Each drive is a device tree volume -> disk -> USB device, and its one volume's root is the
  * subfolder. A window registered through RegisterDeviceNotification is sent WM_DEVICECHANGE when
- * a drive folder appears or goes, through Mono's X11 driver (_SWF_PostMessageAtom).
+ * a drive folder appears or goes, through Mono's X11 driver (_SWF_PostMessageAtom). A window that
+ * holds the capture (SetCapture) is sent WM_MOUSEMOVE the same way while the pointer moves.
  */
 #include <X11/Xlib.h>
 #include <dirent.h>
@@ -238,11 +239,85 @@ int GetVolumePathNamesForVolumeName(const char *volume, char *paths, uint32_t le
     return 1;
 }
 
+/* ---- the stand-in's own X connections ---- */
+
+static Display *display, *pointer_display;
+static int (*previous_handler)(Display *, XErrorEvent *);
+
+/* Errors on the stand-in's own connections (a window that is gone) are dropped. */
+static int on_x_error(Display *d, XErrorEvent *e)
+{
+    if (d == display || d == pointer_display) return 0;
+    return previous_handler ? previous_handler(d, e) : 0;
+}
+
+/* Opens a connection of the stand-in's own; called with the lock held. */
+static Display *open_display(void)
+{
+    static int handler_set;
+    Display *d = XOpenDisplay(NULL);
+    if (d && !handler_set) { previous_handler = XSetErrorHandler(on_x_error); handler_set = 1; }
+    return d;
+}
+
+/* Sends a window message through Mono's X11 driver. */
+static void post(Display *d, unsigned long window, long message, long wparam, long lparam)
+{
+    XEvent ev;
+    memset(&ev, 0, sizeof ev);
+    ev.xclient.type = ClientMessage;
+    ev.xclient.window = window;
+    ev.xclient.message_type = XInternAtom(d, "_SWF_PostMessageAtom", False);
+    ev.xclient.format = 32;
+    ev.xclient.data.l[0] = (long)window;
+    ev.xclient.data.l[1] = message;
+    ev.xclient.data.l[2] = wparam;
+    ev.xclient.data.l[3] = lparam;
+    XSendEvent(d, window, False, 0, &ev);
+    XFlush(d);
+}
+
 /* ---- user32: capture ---- */
+
+#define WM_MOUSEMOVE 0x0200
 
 static void *capture;
 
-void *SetCapture(void *hwnd) { void *last = capture; capture = hwnd; return last; }
+/* While a window holds the capture, every change of the pointer's position relative to it (the
+   pointer moving, or the window moving under it) is posted to it as WM_MOUSEMOVE. */
+static void *follow_pointer(void *unused)
+{
+    unsigned long last_window = 0;
+    int last[4] = { 0 };
+    for (;;) {
+        usleep(20000);
+        unsigned long window = (unsigned long)capture;
+        Window root, child;
+        int pos[4];
+        unsigned int mask;
+        if (!window || !XQueryPointer(pointer_display, window, &root, &child, &pos[0], &pos[1], &pos[2], &pos[3], &mask))
+            continue;
+        if (window == last_window && memcmp(pos, last, sizeof pos) == 0) continue;
+        last_window = window;
+        memcpy(last, pos, sizeof pos);
+        post(pointer_display, window, WM_MOUSEMOVE, 0, ((long)(pos[3] & 0xFFFF) << 16) | (pos[2] & 0xFFFF));
+    }
+    return NULL;
+}
+
+void *SetCapture(void *hwnd)
+{
+    pthread_mutex_lock(&lock);
+    void *last = capture;
+    capture = hwnd;
+    if (!pointer_display && (pointer_display = open_display())) {
+        pthread_t thread;
+        pthread_create(&thread, NULL, follow_pointer, NULL);
+    }
+    pthread_mutex_unlock(&lock);
+    return last;
+}
+
 void *GetCapture(void) { return capture; }
 int ReleaseCapture(void) { capture = NULL; return 1; }
 
@@ -251,15 +326,6 @@ int ReleaseCapture(void) { capture = NULL; return 1; }
 typedef struct { unsigned long window; unsigned char guid[16]; } LISTENER;
 static LISTENER listeners[256];
 static int listener_count;
-static Display *display;
-static int (*previous_handler)(Display *, XErrorEvent *);
-
-/* Errors on the stand-in's own connection (a window that is gone) are dropped. */
-static int on_x_error(Display *d, XErrorEvent *e)
-{
-    if (d == display) return 0;
-    return previous_handler ? previous_handler(d, e) : 0;
-}
 
 /* lParam must point below 2 GiB: the X protocol carries 32 bits. */
 static char *broadcast_slots;
@@ -267,7 +333,6 @@ static int next_slot;
 
 static void notify(const char *name, long event)
 {
-    Atom atom = XInternAtom(display, "_SWF_PostMessageAtom", False);
     for (int i = 0; i < listener_count; i++) {
         char *msg = broadcast_slots + 512 * (next_slot++ % 64);
         memset(msg, 0, 512);
@@ -275,20 +340,8 @@ static void notify(const char *name, long event)
         *(int32_t *)(msg + 4) = 5; /* DBT_DEVTYP_DEVICEINTERFACE */
         memcpy(msg + 12, listeners[i].guid, 16);
         strncpy(msg + 28, name, 127);
-
-        XEvent ev;
-        memset(&ev, 0, sizeof ev);
-        ev.xclient.type = ClientMessage;
-        ev.xclient.window = listeners[i].window;
-        ev.xclient.message_type = atom;
-        ev.xclient.format = 32;
-        ev.xclient.data.l[0] = (long)listeners[i].window;
-        ev.xclient.data.l[1] = WM_DEVICECHANGE;
-        ev.xclient.data.l[2] = event;
-        ev.xclient.data.l[3] = (long)(intptr_t)msg;
-        XSendEvent(display, listeners[i].window, False, 0, &ev);
+        post(display, listeners[i].window, WM_DEVICECHANGE, event, (long)(intptr_t)msg);
     }
-    XFlush(display);
 }
 
 static int contains(char names[][MAX_NAME], int count, const char *name)
@@ -322,10 +375,9 @@ void *RegisterDeviceNotification(void *hwnd, const char *filter, int flags)
 {
     pthread_mutex_lock(&lock);
     if (!display) {
-        display = XOpenDisplay(NULL);
+        display = open_display();
         if (!display) { pthread_mutex_unlock(&lock); errno = ERROR_INVALID_DATA; return NULL; }
-        previous_handler = XSetErrorHandler(on_x_error);
-        broadcast_slots = mmap((void *)0x10000000, 512 * 64, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT, -1, 0);
+        broadcast_slots = mmap((void *)0x10000000, 512 * 64, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
         seen = malloc(MAX_DRIVES * MAX_NAME);
         seen_count = list_drives(seen, MAX_DRIVES);
         pthread_t thread;

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using AxShockwaveFlashObjects;
@@ -7,6 +9,7 @@ using Calvirel.VelsaVex.Model;
 using Calvirel.VelsaVex.Util;
 using Microsoft.Win32;
 using Xunit;
+using Cursor = System.Windows.Forms.Cursor;
 
 namespace Calvirel.VelsaVex.Tests
 {
@@ -208,10 +211,22 @@ namespace Calvirel.VelsaVex.Tests
             using (MainForm form = Client(out player))
             {
                 form.Show();
+                Point start = form.Location + new Size(40, 30);
+                Cursor.Position = start;
                 player.Type("BGrils.Application.BeginClickMove");
-                Assert.Equal(form.Handle, Interop.Windows.GetCapture());
+                for (int step = 1; step <= 5; step++)
+                {
+                    Cursor.Position = start + new Size(20 * step, 16 * step);
+                    Stopwatch pause = Stopwatch.StartNew();
+                    DeviceTests.PumpUntil(() => pause.ElapsedMilliseconds > 100);
+                }
+                Assert.True(DeviceTests.PumpUntil(() => form.Location == Cursor.Position - new Size(40, 30)), "at " + form.Location);
                 player.Type("BGrils.Application.EndClickMove");
-                Assert.Equal(IntPtr.Zero, Interop.Windows.GetCapture());
+                Point dropped = form.Location;
+                Cursor.Position += new Size(50, 50);
+                Stopwatch after = Stopwatch.StartNew();
+                DeviceTests.PumpUntil(() => after.ElapsedMilliseconds > 300);
+                Assert.Equal(dropped, form.Location);
 
                 player.Type("DorneDor.Application.Help");
                 Assert.Equal("Application.OpenHelpScreen()", Last(player));
