@@ -29,6 +29,7 @@
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_NO_MORE_ITEMS 259
 #define CR_NO_SUCH_DEVNODE 0x0D
+#define WM_MOUSEMOVE 0x0200
 #define WM_DEVICECHANGE 0x0219
 #define DBT_DEVICEARRIVAL 0x8000
 #define DBT_DEVICEREMOVECOMPLETE 0x8004
@@ -278,8 +279,6 @@ static void post(Display *d, unsigned long window, long message, long wparam, lo
 }
 
 /* ---- user32: capture ---- */
-
-#define WM_MOUSEMOVE 0x0200
 
 static void *capture;
 

@@ -211,7 +211,8 @@ namespace Calvirel.VelsaVex.Tests
             using (MainForm form = Client(out player))
             {
                 form.Show();
-                Point start = form.Location + new Size(40, 30);
+                Size grab = new Size(40, 30);
+                Point start = form.Location + grab;
                 Cursor.Position = start;
                 player.Type("BGrils.Application.BeginClickMove");
                 for (int step = 1; step <= 5; step++)
@@ -220,7 +221,7 @@ namespace Calvirel.VelsaVex.Tests
                     Stopwatch pause = Stopwatch.StartNew();
                     DeviceTests.PumpUntil(() => pause.ElapsedMilliseconds > 100);
                 }
-                Assert.True(DeviceTests.PumpUntil(() => form.Location == Cursor.Position - new Size(40, 30)), "at " + form.Location);
+                Assert.True(DeviceTests.PumpUntil(() => form.Location == Cursor.Position - grab), "at " + form.Location);
                 player.Type("BGrils.Application.EndClickMove");
                 Point dropped = form.Location;
                 Cursor.Position += new Size(50, 50);
