@@ -339,7 +339,7 @@ namespace Calvirel.VelsaVex.Model
                     {
                         // The buffer is resized to the length reported by the first call.
                         sbPathNames = new StringBuilder((int)retLength);
-                        ret = Interop.Device.GetVolumePathNamesForVolumeName(m_path, sbPathNames, retLength, ref retLength);
+                        ret = Interop.Device.GetVolumePathNamesForVolumeName(sbRootPath.ToString(), sbPathNames, retLength, ref retLength);
                         if(!ret)
                             throw new Win32Exception(Marshal.GetLastWin32Error());
                     }

@@ -60,7 +60,7 @@ static int list_drives(char names[][MAX_NAME], int max)
     if (!dir) return 0;
     struct dirent *e;
     while ((e = readdir(dir)) && n < max) {
-        char path[1024];
+        char path[2048];
         struct stat st;
         if (e->d_name[0] == '.' || strlen(e->d_name) >= MAX_NAME) continue;
         snprintf(path, sizeof path, "%s/%s", root, e->d_name);

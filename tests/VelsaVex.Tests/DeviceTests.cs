@@ -27,6 +27,20 @@ namespace Calvirel.VelsaVex.Tests
             IBGirlsDevice[] devices = DorneDorDeviceFactory.Load();
             Assert.Single(devices);
             Assert.Equal(Path.GetFullPath(toy + "/"), Path.GetFullPath(devices[0].GetDevice().LogicalDrive));
+
+            // A drive whose path is longer than the first buffer the mount points are asked into.
+            string deep = Path.Combine(TestEnvironment.Root, new string('d', 200), new string('d', 200),
+                new string('d', 200), new string('d', 200), new string('d', 200), TestEnvironment.ToyName);
+            Environment.SetEnvironmentVariable("VELSAVEX_TOY_DIR", Path.GetDirectoryName(deep));
+            try
+            {
+                Directory.CreateDirectory(deep);
+                Assert.Equal(deep + "/", DorneDorDeviceFactory.Load()[0].GetDevice().LogicalDrive);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("VELSAVEX_TOY_DIR", TestEnvironment.Toys);
+            }
         }
 
         [Fact]
