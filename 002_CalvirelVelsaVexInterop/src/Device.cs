@@ -172,7 +172,7 @@ namespace Calvirel.VelsaVex.Interop {
         public uint cbSize;
         public Guid interfaceClassGuid;
         public uint flags;
-        public uint reserved;
+        public IntPtr reserved;
     }
 
     /// <summary>
@@ -189,7 +189,7 @@ namespace Calvirel.VelsaVex.Interop {
         public uint cbSize;
         public Guid classGuid;
         public uint devInst;
-        public uint reserved;
+        public IntPtr reserved;
     }
 
     /// <summary>

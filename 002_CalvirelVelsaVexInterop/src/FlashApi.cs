@@ -58,7 +58,7 @@ namespace Calvirel.VelsaVex.Interop {
         }
 
         public virtual void Invoke(AxShockwaveFlash player) {
-            InternalInvoke(player);
+            DefineReturnValue(InternalInvoke(player));
         }
 
         /// <summary>

@@ -28,6 +28,7 @@
 #define ERROR_INVALID_DATA 13
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_NO_MORE_ITEMS 259
+#define ERROR_INVALID_USER_BUFFER 1784
 #define CR_NO_SUCH_DEVNODE 0x0D
 #define WM_MOUSEMOVE 0x0200
 #define WM_DEVICECHANGE 0x0219
@@ -45,8 +46,11 @@ static const char PATH_PREFIX[] = "\\\\?\\STORAGE#Volume#";
 static const char PATH_SUFFIX[] = "#{53f5630d-b6bf-11d0-94f2-00a0c91efb8b}";
 static const char VOLNAME_PREFIX[] = "\\\\?\\Volume{";
 
-typedef struct { uint32_t cbSize; unsigned char guid[16]; uint32_t flags; uint32_t reserved; } ITF_DATA;
-typedef struct { uint32_t cbSize; unsigned char guid[16]; uint32_t devInst; uint32_t reserved; } DEVINFO_DATA;
+typedef struct { uint32_t cbSize; unsigned char guid[16]; uint32_t flags; uintptr_t reserved; } ITF_DATA;
+typedef struct { uint32_t cbSize; unsigned char guid[16]; uint32_t devInst; uintptr_t reserved; } DEVINFO_DATA;
+
+/* As setupapi does, a structure whose cbSize is not its size is refused. */
+#define CHECK_SIZE(data) if ((data) && (data)->cbSize != sizeof *(data)) { errno = ERROR_INVALID_USER_BUFFER; return 0; }
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
@@ -126,6 +130,7 @@ uint32_t SetupDiDestroyDeviceInfoList(void *set)
 
 int SetupDiEnumDeviceInterfaces(DEVSET *set, void *devInfo, const unsigned char *guid, uint32_t index, ITF_DATA *itf)
 {
+    CHECK_SIZE(itf);
     if (!set->interfaces || memcmp(guid, VOLUME_GUID, 16) != 0 || index >= (uint32_t)set->count) {
         errno = ERROR_NO_MORE_ITEMS;
         return 0;
@@ -138,6 +143,8 @@ int SetupDiEnumDeviceInterfaces(DEVSET *set, void *devInfo, const unsigned char 
 
 int SetupDiGetDeviceInterfaceDetail(DEVSET *set, ITF_DATA *itf, char *detail, uint32_t size, uint32_t *required, DEVINFO_DATA *devInfo)
 {
+    CHECK_SIZE(itf);
+    CHECK_SIZE(devInfo);
     const char *name = set->names[itf->reserved];
     char id[MAX_NAME + 32];
     uint32_t need = 4 + strlen(PATH_PREFIX) + strlen(name) + strlen(PATH_SUFFIX) + 1;
@@ -155,6 +162,7 @@ int SetupDiGetDeviceInterfaceDetail(DEVSET *set, ITF_DATA *itf, char *detail, ui
 
 int SetupDiOpenDeviceInfo(DEVSET *set, const char *id, void *hwnd, int flags, DEVINFO_DATA *devInfo)
 {
+    CHECK_SIZE(devInfo);
     devInfo->devInst = intern(id);
     return 1;
 }
@@ -162,6 +170,7 @@ int SetupDiOpenDeviceInfo(DEVSET *set, const char *id, void *hwnd, int flags, DE
 /* Writes the property as UTF-8; a multi-string ends with an empty string. */
 int SetupDiGetDeviceRegistryProperty(DEVSET *set, DEVINFO_DATA *devInfo, uint32_t property, uint32_t *type, char *buffer, uint32_t size, uint32_t *required)
 {
+    CHECK_SIZE(devInfo);
     const char *id = id_of(devInfo->devInst);
     char value[MAX_NAME + 32];
     uint32_t len;
