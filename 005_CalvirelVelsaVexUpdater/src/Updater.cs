@@ -120,7 +120,7 @@ namespace Calvirel.VelsaVex.Updater
                 UpdateType updateType = GetUpdateType();
                 bool result = false;
                 if (updateType  == UpdateType.Minor ||
-                    updateType == UpdateType.Major)
+                    updateType == UpdateType.SmallChange)
                 {
                     result = true;
                 }
@@ -172,7 +172,7 @@ namespace Calvirel.VelsaVex.Updater
         /// </summary>
         public void DoClientUpdate(string pathToSetupDotExe)
         {
-            if (upType != UpdateType.SmallChange)
+            if (upType == UpdateType.Minor || upType == UpdateType.SmallChange)
             {
                 // install patch
                 InstallPatch(pathToSetupDotExe);
@@ -263,12 +263,14 @@ namespace Calvirel.VelsaVex.Updater
                     result = UpdateType.Major;
                     Trace.Information("Major Update available");
                 }
-                else if (itemCurrVersion[1] < itemVerOnSvr[1]) // the first digits are the same
+                else if (itemCurrVersion[0] == itemVerOnSvr[0] &&
+                    itemCurrVersion[1] < itemVerOnSvr[1]) // the first digits are the same
                 {
                     result = UpdateType.Minor;
                     Trace.Information("Minor Update available");
                 }
-                else if (itemCurrVersion[2] < itemVerOnSvr[2]) // the first and second digits are the same
+                else if (itemCurrVersion[0] == itemVerOnSvr[0] && itemCurrVersion[1] == itemVerOnSvr[1] &&
+                    itemCurrVersion[2] < itemVerOnSvr[2]) // the first and second digits are the same
                 {
                     result = UpdateType.SmallChange;
                     Trace.Information("Small change available");
@@ -293,10 +295,12 @@ namespace Calvirel.VelsaVex.Updater
             string execPath = Path.Combine(filepath, m_fileName);
             try
             {
-                Process p = new Process();
-                p.StartInfo.FileName = execPath;
-                p.Start();
-                p.WaitForExit();
+                using (Process p = new Process())
+                {
+                    p.StartInfo.FileName = execPath;
+                    p.Start();
+                    p.WaitForExit();
+                }
             }
             catch (Win32Exception ex)
             {
@@ -326,7 +330,8 @@ namespace Calvirel.VelsaVex.Updater
             {
                 try
                 {
-                    switch (m_downloadThread.ThreadState)
+                    // The download thread is a background thread, so that flag is left out.
+                    switch (m_downloadThread.ThreadState & ~ThreadState.Background)
                     {
                         case ThreadState.Running:
                         case ThreadState.StopRequested:

@@ -61,8 +61,8 @@ namespace Calvirel.VelsaVex.Updater
                 using (StreamReader reader = new StreamReader(stream))
                 {
                     // get response
+                    // Each value is decoded after the reply is split, so an encoded & or = stays in it.
                     string versionInfo = reader.ReadToEnd();
-                    versionInfo = HttpUtility.UrlDecode(versionInfo);
                     Debug.WriteLine(string.Format("Update server return [{0}]", versionInfo));
 
                     // check version not avaialbe first
@@ -86,13 +86,17 @@ namespace Calvirel.VelsaVex.Updater
                         {
                             string[] label = info.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
                             Debug.Assert(label.Length >= 2, string.Format("Invalid data return from server: {0}", info));
+                            if (label.Length < 2)
+                            {
+                                throw new DorneDorException(string.Format("Invalid data return from server: {0}", info));
+                            }
                             switch (label[0].Trim().ToLower())
                             {
                                 case "updateversion": // lastest new version
-                                    m_latestVersion = label[1];
+                                    m_latestVersion = HttpUtility.UrlDecode(label[1]);
                                     break;
                                 case "url": // download url to the new version
-                                    m_downloadURL = label[1];
+                                    m_downloadURL = HttpUtility.UrlDecode(label[1]);
                                     break;
                                 default:
                                     Trace.Warning("Unknown information received from server: {0}", info);

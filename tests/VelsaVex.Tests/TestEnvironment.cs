@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Windows.Forms;
 using Microsoft.Win32;
 
 namespace Calvirel.VelsaVex.Tests
@@ -96,16 +99,22 @@ namespace Calvirel.VelsaVex.Tests
             }
         }
 
-        /// <summary>Starts a stand-in server of stubs/ (python3) and waits until it listens.</summary>
-        public static StubServer StartServer(string script, int port, string arguments = "")
+        /// <summary>The path of a file under stubs/.</summary>
+        public static string Stub(string path)
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(folder, "stubs")))
             {
                 folder = Path.GetDirectoryName(folder.TrimEnd('/'));
             }
+            return Path.Combine(folder, "stubs", path);
+        }
+
+        /// <summary>Starts a stand-in server of stubs/ (python3) and waits until it listens.</summary>
+        public static StubServer StartServer(string script, int port, string arguments = "")
+        {
             Process server = Process.Start(new ProcessStartInfo("python3",
-                string.Format("\"{0}\" {1} {2}", Path.Combine(folder, "stubs", script), port, arguments)) { UseShellExecute = false });
+                string.Format("\"{0}\" {1} {2}", Stub(script), port, arguments)) { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
             {
                 try
@@ -127,6 +136,45 @@ namespace Calvirel.VelsaVex.Tests
                 server.Kill();
             }
             throw new InvalidOperationException(script + " did not start on port " + port);
+        }
+
+        /// <summary>
+        /// Answers OK to every message box, on whichever thread it opens, until disposed; Texts
+        /// lists what the boxes said.
+        /// </summary>
+        public sealed class MessageBoxes : IDisposable
+        {
+            public readonly List<string> Texts = new List<string>();
+            private readonly HashSet<Form> m_answered = new HashSet<Form>();
+            private readonly System.Threading.Timer m_timer;
+
+            public MessageBoxes()
+            {
+                Type box = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic);
+                FieldInfo text = box.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                m_timer = new System.Threading.Timer(delegate
+                {
+                    Form[] open;
+                    try
+                    {
+                        open = Application.OpenForms.Cast<Form>().Where(f => f.GetType() == box && f.IsHandleCreated).ToArray();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        return;
+                    }
+                    foreach (Form form in open.Where(m_answered.Add))
+                    {
+                        lock (Texts) { Texts.Add((string)text.GetValue(form)); }
+                        form.BeginInvoke(new MethodInvoker(delegate { form.DialogResult = DialogResult.OK; }));
+                    }
+                }, null, 200, 200);
+            }
+
+            public void Dispose()
+            {
+                m_timer.Dispose();
+            }
         }
 
         /// <summary>Empties the program's registry key.</summary>

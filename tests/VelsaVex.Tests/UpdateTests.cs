@@ -1,7 +1,10 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using AxShockwaveFlashObjects;
 using Calvirel.VelsaVex.Client;
+using Calvirel.VelsaVex.Model;
 using Calvirel.VelsaVex.Updater;
 using Microsoft.Win32;
 using Xunit;
@@ -25,7 +28,7 @@ namespace Calvirel.VelsaVex.Tests
         }
 
         [Fact]
-        public void UpdateIsNeededForANewerMajorOrMinorVersionOnly()
+        public void UpdateIsNeededForANewerMinorVersionOrSmallChangeOnly()
         {
             using (RegistryKey key = TestEnvironment.ResetKey())
             {
@@ -36,11 +39,35 @@ namespace Calvirel.VelsaVex.Tests
             {
                 Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
                 File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.2.9.exe"), "");
-                Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+                Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
                 File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-1.3.0.exe"), "");
                 Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
+                // A major version is a new full installer, which the patcher does not fetch.
                 File.WriteAllText(Path.Combine(folder, "VelsaVexSetup-2.0.0.exe"), "");
-                Assert.True(new Updater.Updater(Url).IsUpdateNeeded);
+                Assert.False(new Updater.Updater(Url).IsUpdateNeeded);
+            }
+        }
+
+        [Fact]
+        public void ASmallChangeIsDownloadedAndInstalled()
+        {
+            using (RegistryKey key = TestEnvironment.ResetKey())
+            {
+                key.SetValue("Version", "1.0.0");
+                key.SetValue("InstallPath", Path.Combine(TestEnvironment.Root, "Calvirel.VelsaVex.Client.exe"));
+            }
+            string folder = Installers();
+            File.Copy(TestEnvironment.Stub("installer/bin/Debug/net48/VelsaVexSetup.exe"), Path.Combine(folder, "VelsaVexSetup-1.0.1.exe"));
+            AxShockwaveFlash player;
+            using (TestEnvironment.StartServer("update/server.py", Port, folder))
+            using (TestEnvironment.MessageBoxes boxes = new TestEnvironment.MessageBoxes())
+            using (MainForm form = ClientTests.Client(out player))
+            {
+                player.Type("DorneDor.Application.Update");
+                Assert.True(DeviceTests.PumpUntil(() => new DorneDorRegistry().Version == "1.0.1"), string.Join("\n", boxes.Texts));
+                // The download thread then quits with Application.ExitThread: take it here.
+                Stopwatch after = Stopwatch.StartNew();
+                DeviceTests.PumpUntil(() => after.ElapsedMilliseconds > 1000);
             }
         }
 
