@@ -69,12 +69,19 @@ namespace Calvirel.VelsaVex.Client
         public MainForm()
         {
             // The update check runs before InitializeComponent, with a synchronous download. Any
-            // message box appears before the main window exists. The flag is reset first, so a
-            // failed or interrupted update is not retried on the next start.
+            // message box appears before the main window exists, its errors included. The flag is
+            // reset first, so a failed or interrupted update is not retried on the next start.
             if (new DorneDorRegistry().DoUpdate)
             {
                 new DorneDorRegistry().ResetDoUpdate();
-                this.DoClientUpdate(true);
+                try
+                {
+                    this.DoClientUpdate(true);
+                }
+                catch (DorneDorException e)
+                {
+                    OnUpdateCompleted(this, new Updater.Updater.UpdateCompleteArgs(e));
+                }
             }
 
             InitializeComponent();
@@ -520,11 +527,16 @@ namespace Calvirel.VelsaVex.Client
         }
 
         /// <summary>
-        /// A successful update shows nothing. Only failures reach the Flash error screen.
+        /// A successful update shows nothing. Only failures reach the Flash error screen, or a
+        /// message box while the update at start runs before the movie exists.
         /// </summary>
         private void OnUpdateCompleted(object sender, Updater.Updater.UpdateCompleteArgs e)
         {
-            if (!e.IsUpdateSuccess)
+            if (!e.IsUpdateSuccess && m_flashPlayer == null)
+            {
+                MessageBox.Show(e.Error.Message, "VelsaVex");
+            }
+            else if (!e.IsUpdateSuccess)
             {
                 // Display error message from flash
                 ShowError("Dornedor.Win.Err.Generic", e.Error.Message);
@@ -609,6 +621,7 @@ namespace Calvirel.VelsaVex.Client
             // the key does not exist, appKey is null and this line throws. The launch methods
             // catch that and show their own error.
             appPath = appKey.GetValue("") as string;
+            appKey.Close();
 
             return appPath;
         }
@@ -805,6 +818,14 @@ namespace Calvirel.VelsaVex.Client
 
         public void MakeBestFriendCallback(IAsyncResult ar)
         {
+            // The service answers on a pool thread; the movie and the form's state are touched
+            // on the form's own thread only.
+            if (InvokeRequired)
+            {
+                BeginInvoke(new AsyncCallback(this.MakeBestFriendCallback), ar);
+                return;
+            }
+
             // Get the registrationServiceService object we pass in from the BeginmakeBestFriends
             RegistrationServiceService registrationServiceService = (RegistrationServiceService)ar.AsyncState;
 
@@ -816,6 +837,10 @@ namespace Calvirel.VelsaVex.Client
                 {
                     IBGirlsDevice[] devices = DorneDorDeviceFactory.Load();
                     m_friendDevice = devices[0];  // to get specific device
+                }
+                else
+                {
+                    m_friendDevice = null;
                 }
 
                  MakeBestFriendsResponse resp = registrationServiceService.EndmakeBestFriends(ar);
@@ -942,6 +967,14 @@ namespace Calvirel.VelsaVex.Client
 
         public void RegistrationConfigCallback(IAsyncResult ar)
         {
+            // The service answers on a pool thread; the movie and the form's state are touched
+            // on the form's own thread only.
+            if (InvokeRequired)
+            {
+                BeginInvoke(new AsyncCallback(this.RegistrationConfigCallback), ar);
+                return;
+            }
+
             // Get the registrationServiceService object we pass in from the BeginregistrationConfig
             RegistrationServiceService registrationServiceService = (RegistrationServiceService)ar.AsyncState;
 
@@ -1097,7 +1130,7 @@ namespace Calvirel.VelsaVex.Client
             {
                 ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_REGISTRATION_CODE_CHECKBYTE);
             }
-            else if (String.Compare(pwd, pwdRepeat, true) != 0)
+            else if (String.Compare(pwd, pwdRepeat, false) != 0)
             {
                 ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_PASSWORD_INCONSISTENT);
             }
@@ -1211,6 +1244,14 @@ namespace Calvirel.VelsaVex.Client
 
         public void RegisterProductOwnerCallback(IAsyncResult ar)
         {
+            // The service answers on a pool thread; the movie and the form's state are touched
+            // on the form's own thread only.
+            if (InvokeRequired)
+            {
+                BeginInvoke(new AsyncCallback(this.RegisterProductOwnerCallback), ar);
+                return;
+            }
+
             // Get the registrationServiceService object we pass in from the BeginregisterProductOwner
             RegistrationServiceService registrationServiceService =
                 (RegistrationServiceService)ar.AsyncState;
@@ -1223,6 +1264,10 @@ namespace Calvirel.VelsaVex.Client
                 {
                     IBGirlsDevice[] devices = DorneDorDeviceFactory.Load();
                     m_device = devices[0];  // to get specific device
+                }
+                else
+                {
+                    m_device = null;
                 }
 
                 RegisterProductOwnerResponse resp = registrationServiceService.EndregisterProductOwner(ar);

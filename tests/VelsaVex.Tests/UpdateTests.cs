@@ -72,6 +72,35 @@ namespace Calvirel.VelsaVex.Tests
         }
 
         [Fact]
+        public void UpdateAtStartShowsItsErrorsInMessageBoxes()
+        {
+            string folder = Installers();
+            // Offered by the server, but not a file it can send.
+            Directory.CreateDirectory(Path.Combine(folder, "VelsaVexSetup-1.1.0.exe"));
+            AxShockwaveFlash player;
+            using (TestEnvironment.MessageBoxes boxes = new TestEnvironment.MessageBoxes())
+            {
+                foreach (bool serverUp in new[] { false, true })
+                {
+                    using (RegistryKey key = TestEnvironment.ResetKey())
+                    {
+                        key.SetValue("Version", "1.0.0");
+                        key.SetValue("DoUpdate", 1);
+                    }
+                    using (IDisposable server = serverUp ? TestEnvironment.StartServer("update/server.py", Port, folder) : null)
+                    using (MainForm form = ClientTests.Client(out player))
+                    {
+                        Assert.False(new DorneDorRegistry().DoUpdate);
+                    }
+                }
+                System.Windows.Forms.Application.DoEvents();
+                Assert.True(3 == boxes.Texts.Count, string.Join("\n", boxes.Texts));
+                Assert.StartsWith("Cannot reach VelsaVex update server.", boxes.Texts[0]);
+                Assert.Equal("Failed to download update.", boxes.Texts[2]);
+            }
+        }
+
+        [Fact]
         public void DownloaderSavesTheInstallerInTheUpdateFolder()
         {
             string folder = Installers();
