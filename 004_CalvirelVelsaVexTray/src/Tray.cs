@@ -113,14 +113,16 @@ namespace Calvirel.VelsaVex.Tray
                     {
                         Trace.Information("File " + path + " exists.");
 
-                        Process p = new Process();
-                        p.StartInfo.FileName = path;
-                        p.Start();
+                        using (Process p = new Process())
+                        {
+                            p.StartInfo.FileName = path;
+                            p.Start();
 
-                        // ProcessName throws InvalidOperationException if the started process has
-                        // already exited. WndProc catches that type and logs it as a device status
-                        // failure.
-                        Trace.Information("The VelsaVex application automatic launch: " + p.ProcessName);
+                            // ProcessName throws InvalidOperationException if the started process has
+                            // already exited. WndProc catches that type and logs it as a device status
+                            // failure.
+                            Trace.Information("The VelsaVex application automatic launch: " + p.ProcessName);
+                        }
                     }
                     else
                     {
