@@ -557,10 +557,12 @@ namespace Calvirel.VelsaVex.Client
             {
                 string appPath = GetApplicationPath(ApplicationType.WMPLAYER);
 
-                Process process = new Process();
-                process.StartInfo.FileName = appPath;
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = appPath;
 
-                process.Start();
+                    process.Start();
+                }
             }
             catch (Exception e)
             {
@@ -577,11 +579,13 @@ namespace Calvirel.VelsaVex.Client
             {
                 string appPath = GetApplicationPath(ApplicationType.ADOBEREADER);
 
-                Process process = new Process();
-                process.StartInfo.FileName = appPath;
-                process.StartInfo.Arguments = filepath;
+                using (Process process = new Process())
+                {
+                    process.StartInfo.FileName = appPath;
+                    process.StartInfo.Arguments = filepath;
 
-                process.Start();
+                    process.Start();
+                }
             }
             catch (Exception e)
             {
