@@ -118,9 +118,9 @@ namespace Calvirel.VelsaVex.Tray
                             p.StartInfo.FileName = path;
                             p.Start();
 
-                            // ProcessName throws InvalidOperationException if the started process has
-                            // already exited. WndProc catches that type and logs it as a device status
-                            // failure.
+                            // ProcessName throws InvalidOperationException if the started process
+                            // has already exited. WndProc catches that type and logs it as a device
+                            // status failure.
                             Trace.Information("The VelsaVex application automatic launch: " + p.ProcessName);
                         }
                     }
