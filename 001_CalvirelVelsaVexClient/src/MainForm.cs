@@ -532,14 +532,17 @@ namespace Calvirel.VelsaVex.Client
         /// </summary>
         private void OnUpdateCompleted(object sender, Updater.Updater.UpdateCompleteArgs e)
         {
-            if (!e.IsUpdateSuccess && m_flashPlayer == null)
+            if (!e.IsUpdateSuccess)
             {
-                MessageBox.Show(e.Error.Message, "VelsaVex");
-            }
-            else if (!e.IsUpdateSuccess)
-            {
-                // Display error message from flash
-                ShowError("Dornedor.Win.Err.Generic", e.Error.Message);
+                if (m_flashPlayer == null)
+                {
+                    MessageBox.Show(e.Error.Message, "VelsaVex");
+                }
+                else
+                {
+                    // Display error message from flash
+                    ShowError("Dornedor.Win.Err.Generic", e.Error.Message);
+                }
             }
        }
 
