@@ -35,12 +35,12 @@ namespace Calvirel.VelsaVex.Client
 		/// </summary>
 		static Constants()
 		{
-			string home = ConfigurationManager.AppSettings["Calvirel.VelsaVex.Home"];
+			string setting = ConfigurationManager.AppSettings["Calvirel.VelsaVex.Home"];
 			// A missing key and an empty value both fall back to the default, so an empty setting
 			// cannot clear the address.
-			if(!string.IsNullOrEmpty(home))
+			if(!string.IsNullOrEmpty(setting))
 			{
-				BARBIE_HOME = home;
+				BARBIE_HOME = setting;
 			}
 			else
 			{
@@ -48,20 +48,20 @@ namespace Calvirel.VelsaVex.Client
 			}
 
 			// Reuses the local for each key, and each key has its own fallback.
-			home = ConfigurationManager.AppSettings["Calvirel.VelsaVex.MMOC"];
-			if(!string.IsNullOrEmpty(home))
+			setting = ConfigurationManager.AppSettings["Calvirel.VelsaVex.MMOC"];
+			if(!string.IsNullOrEmpty(setting))
 			{
-				BARBIE_MMOC = home;
+				BARBIE_MMOC = setting;
 			}
 			else
 			{
 				BARBIE_MMOC = @"http://mmoc.dollsite.example";
 			}
 
-			home = ConfigurationManager.AppSettings["Calvirel.VelsaVex.UpdateServer"];
-			if (!string.IsNullOrEmpty(home))
+			setting = ConfigurationManager.AppSettings["Calvirel.VelsaVex.UpdateServer"];
+			if (!string.IsNullOrEmpty(setting))
 			{
-				BARBIE_UPDATE = home;
+				BARBIE_UPDATE = setting;
 			}
 			else
 			{

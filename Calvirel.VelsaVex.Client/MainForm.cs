@@ -152,9 +152,9 @@ namespace Calvirel.VelsaVex.Client
                 }
                 else { base.WndProc(ref m); }
             }
-            catch (InvalidOperationException outOfBound)
+            catch (InvalidOperationException invalidOperation)
             {
-                Trace.Error("Failed to check device status", outOfBound);
+                Trace.Error("Failed to check device status", invalidOperation);
             }
             catch (NotImplementedException notImplement)
             {
@@ -576,7 +576,7 @@ namespace Calvirel.VelsaVex.Client
         }
 
         // Adobe PDF Reader.
-        private void LanuchReader(string filepath)
+        private void LaunchReader(string filepath)
         {
             try
             {
@@ -1405,7 +1405,7 @@ namespace Calvirel.VelsaVex.Client
         private void OpenHelp()
         {   
             // The reader starts with an empty argument, so no document is opened by path.
-            LanuchReader("");
+            LaunchReader("");
             this.CloseOptionScreen();
         }
 

@@ -25,7 +25,7 @@ namespace Calvirel.VelsaVex.Interop {
                 XmlTextWriter writer = new XmlTextWriter(stream, new UnicodeEncoding());
                 writer.Namespaces = false;
                 writer.WriteStartElement("invoke");
-                writer.WriteAttributeString("name", Message.FuncitonName);
+                writer.WriteAttributeString("name", Message.FunctionName);
                 writer.WriteAttributeString("returntype", Message.FlashDataTypeString);
                 ITypedArgument[] args = Message.GetArguments();
                 if (args.Length > 0) {
@@ -105,7 +105,7 @@ namespace Calvirel.VelsaVex.Interop {
         public FlashVoidApi(string functionName)
             : base() {
             m_message = new VoidMessage();
-            m_message.FuncitonName = functionName;
+            m_message.FunctionName = functionName;
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace Calvirel.VelsaVex.Interop {
         public FlashTypedApi(string functionName)
             : base() {
             m_tmessage = new TMessage();
-            m_tmessage.FuncitonName = functionName;
+            m_tmessage.FunctionName = functionName;
         }
 
         public T ReturnValue {

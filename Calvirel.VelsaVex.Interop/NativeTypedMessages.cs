@@ -8,7 +8,7 @@ namespace Calvirel.VelsaVex.Interop {
     /// the base class expects no return value.
     /// </summary>
     public class VoidMessage {
-        public string FuncitonName;
+        public string FunctionName;
         protected ICollection<ITypedArgument> m_args;
 
         /// <summary>
@@ -16,9 +16,9 @@ namespace Calvirel.VelsaVex.Interop {
         /// the stored list through the array.
         /// </summary>
         public ITypedArgument[] GetArguments() {
-            ITypedArgument[] min = new ITypedArgument[m_args.Count];
-            m_args.CopyTo(min, 0);
-            return min;
+            ITypedArgument[] args = new ITypedArgument[m_args.Count];
+            m_args.CopyTo(args, 0);
+            return args;
         }
 
 
@@ -44,27 +44,27 @@ namespace Calvirel.VelsaVex.Interop {
         /// message.
         /// </summary>
         public void DefineNumberArgument(int i) {
-            NumberArgument numArG = new NumberArgument();
-            numArG.Value = i;
-            m_args.Add(numArG);
+            NumberArgument arg = new NumberArgument();
+            arg.Value = i;
+            m_args.Add(arg);
         }
 
         public void DefineStringArgument(string str) {
-            StringArgument numArG = new StringArgument();
-            numArG.Value = str;
-            m_args.Add(numArG);
+            StringArgument arg = new StringArgument();
+            arg.Value = str;
+            m_args.Add(arg);
         }
 
         public void DefineBooleanArgument(bool b) {
-            BooleanArgument numArG = new BooleanArgument();
-            numArG.Value = b;
-            m_args.Add(numArG);
+            BooleanArgument arg = new BooleanArgument();
+            arg.Value = b;
+            m_args.Add(arg);
         }
 
         public void DefineXmlArgument(XmlDocument xdoc) {
-            XmlArgument numArG = new XmlArgument();
-            numArG.Value = xdoc;
-            m_args.Add(numArG);
+            XmlArgument arg = new XmlArgument();
+            arg.Value = xdoc;
+            m_args.Add(arg);
         }
 
     }
@@ -108,7 +108,7 @@ namespace Calvirel.VelsaVex.Interop {
 
         public override string FlashDataTypeString {
             get {
-                return FlashDataType.Numebr;
+                return FlashDataType.Number;
             }
         }
     }
@@ -179,7 +179,7 @@ namespace Calvirel.VelsaVex.Interop {
     /// </summary>
     public class FlashDataType {
         public const string String = "string";
-        public const string Numebr = "number";
+        public const string Number = "number";
         public const string Boolean = "boolean";
         public const string Xml = "xml";
         public const string Void = "void";

@@ -73,7 +73,7 @@ namespace Calvirel.VelsaVex.Model
                         using (System.IO.FileStream fileStream =
                             new System.IO.FileStream(RegCodeFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
-                            List<byte> temp = new List<byte>();
+                            List<byte> bytes = new List<byte>();
                             System.IO.BinaryReader reader = new System.IO.BinaryReader(fileStream);
                             // Reads byte by byte until EndOfStreamException. That exception is the
                             // normal exit here, which is why it is only traced as information. A
@@ -83,7 +83,7 @@ namespace Calvirel.VelsaVex.Model
                                 try
                                 {
                                     byte b = reader.ReadByte();
-                                    temp.Add(b);
+                                    bytes.Add(b);
                                 }
                                 catch (System.IO.EndOfStreamException eose)
                                 {
@@ -101,14 +101,14 @@ namespace Calvirel.VelsaVex.Model
                                     break;
                                 }
                             }
-                            result = new byte[temp.Count];
+                            result = new byte[bytes.Count];
                             StringBuilder sb = new StringBuilder();
-                            foreach (byte b in temp)
+                            foreach (byte b in bytes)
                             {
                                 sb.AppendFormat("{0:X2}", b);
                             }
                             System.Diagnostics.Debug.WriteLine(string.Format("Hash Code: {0}", sb.ToString()));
-                            temp.CopyTo(result);
+                            bytes.CopyTo(result);
                         }
                     }
                     catch

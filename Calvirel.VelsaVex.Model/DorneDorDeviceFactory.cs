@@ -25,7 +25,7 @@ namespace Calvirel.VelsaVex.Model
 
             Util.Trace.Information(
                 "DeviceClass.GetDevices(HardwareId).Count: " + foundDevices.Length);
-            Dictionary<string, IList<IDevice>> temp = 
+            Dictionary<string, IList<IDevice>> toys = 
                 new Dictionary<string, IList<IDevice>>();
 
             Util.Trace.Information("Start loading devices....");
@@ -45,44 +45,42 @@ namespace Calvirel.VelsaVex.Model
 
                 // Volumes of one physical toy share a grandparent device ID, so this key gathers
                 // them together. Two toys produce two separate entries.
-                if (temp.ContainsKey(device.Parent.Parent.DeviceID))
+                if (toys.ContainsKey(device.Parent.Parent.DeviceID))
                 {
-                    temp[device.Parent.Parent.DeviceID].Add(device);
+                    toys[device.Parent.Parent.DeviceID].Add(device);
                 }
                 else
                 {
                     IList<IDevice> list = new List<IDevice>();
                     list.Add(device);
-                    temp.Add(device.Parent.Parent.DeviceID, list);
+                    toys.Add(device.Parent.Parent.DeviceID, list);
                 }
             }
 
-            IBGirlsDevice[] result = new IBGirlsDevice[temp.Count];
+            IBGirlsDevice[] result = new IBGirlsDevice[toys.Count];
             int i = 0;
-            foreach (string s in temp.Keys)
+            foreach (string toyId in toys.Keys)
             {
-                IList<IDevice> volumes = temp[s];
+                IList<IDevice> volumes = toys[toyId];
                 IDevice[] volumeArray = new IDevice[volumes.Count];
                 foreach (IDevice d in volumes)
                 {
                     // The volume's slot is the last character of the last backslash-separated
                     // segment of its parent's device ID. For example, a segment "ABC&0001" gives
                     // index 1.
-                    string s1 = d.Parent.DeviceID;
-                    string[] tok = s1.Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries);
-                    string s2 = tok[tok.Length - 1];
+                    string[] tok = d.Parent.DeviceID.Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries);
+                    string segment = tok[tok.Length - 1];
                     // Only one digit is read, so at most ten slots exist. The index must be below
-                    // the group's volume count, or volumeArray[j] throws. If two volumes share an
+                    // the group's volume count, or volumeArray[index] throws. If two volumes share an
                     // index, the later one overwrites the earlier and its slot is left null. A
                     // non-digit makes int.Parse throw FormatException.
-                    int j = int.Parse(s2.Substring(s2.Length - 1, 1));
-                    Util.Trace.Information("{0} index = {1}", s2, j);
-                    volumeArray[j] = d;
+                    int index = int.Parse(segment.Substring(segment.Length - 1, 1));
+                    Util.Trace.Information("{0} index = {1}", segment, index);
+                    volumeArray[index] = d;
                 }
                 // Slot 0 becomes the primary device, so the volume whose parent ID ends in 0 is
                 // the one that holds the flag files.
-                IBGirlsDevice x = new DorneDorDevice(volumeArray);
-                result[i] = x;
+                result[i] = new DorneDorDevice(volumeArray);
                 i++;
             }
 

@@ -68,7 +68,7 @@ namespace Calvirel.VelsaVex.Model
         }
 
 
-        #region IDeviceMsg Members
+        #region IWndMsg Members
 
         /// <summary>
         /// Returns the wrapped message

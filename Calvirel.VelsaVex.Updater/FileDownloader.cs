@@ -256,10 +256,10 @@ namespace Calvirel.VelsaVex.Updater
                 {
                     Thread.Sleep(0);
 
-                    int seccond = DateTime.Now.Second;
-                    if (seccond == 0)
+                    int second = DateTime.Now.Second;
+                    if (second == 0)
                     {
-                        seccond = 60;
+                        second = 60;
                     }
                     
                     // read data into the buffer
@@ -273,13 +273,13 @@ namespace Calvirel.VelsaVex.Updater
                            read.Add(readin[i]);
                         }
 
-                      if ((seccond > lastprint) && ((seccond % 1) == 0))
+                      if ((second > lastprint) && ((second % 1) == 0))
                         {
 
                             Trace.Verbose("Softare Update: {0}/{1} bytes downloaded at {2}", read.Count, m_filesize, DateTime.Now.ToString());
     
 
-                            lastprint = (seccond == 60) ? 0 : seccond;
+                            lastprint = (second == 60) ? 0 : second;
                         }
 
                     }

@@ -100,10 +100,10 @@ namespace Calvirel.VelsaVex.Updater
         private void LoadVersionInfo()
         {
             // get the current version
-            m_crurrentVersion = new DorneDorRegistry().Version;
+            m_currentVersion = new DorneDorRegistry().Version;
 
             // create a VersionInfo instance to store the version info from server
-            VersionInfo updateInfo = new VersionInfo(UPDATE_TYPE, m_crurrentVersion, m_updateServerUri);
+            VersionInfo updateInfo = new VersionInfo(UPDATE_TYPE, m_currentVersion, m_updateServerUri);
             m_latestVersion = updateInfo.LatestVersion;
             m_downloadURL = updateInfo.DownloadURL;
         }
@@ -159,10 +159,10 @@ namespace Calvirel.VelsaVex.Updater
             catch(Exception ex)
             {
                 Trace.Error("download file failed", ex);
-                DorneDorException bge = new DorneDorException(Resources.ERROR_INSTALL_UPDATE, ex);
+                DorneDorException error = new DorneDorException(Resources.ERROR_INSTALL_UPDATE, ex);
                 if (this.UpdateCompleted != null)
                 {
-                    UpdateCompleted(this, new UpdateCompleteArgs(bge));
+                    UpdateCompleted(this, new UpdateCompleteArgs(error));
                 }
             }
         } // DownloadUpdate
@@ -170,12 +170,12 @@ namespace Calvirel.VelsaVex.Updater
         /// <summary>
         /// start the update
         /// </summary>
-        public void DoClientUpdate(string pathToSetupDotExe)
+        public void DoClientUpdate(string downloadFolder)
         {
-            if (upType == UpdateType.Minor || upType == UpdateType.SmallChange)
+            if (m_updateType == UpdateType.Minor || m_updateType == UpdateType.SmallChange)
             {
                 // install patch
-                InstallPatch(pathToSetupDotExe);
+                InstallPatch(downloadFolder);
             }
         }
 
@@ -200,9 +200,9 @@ namespace Calvirel.VelsaVex.Updater
                     }
                 }
             }
-            catch (DorneDorException bge)
+            catch (DorneDorException installError)
             {
-                ex = bge;
+                ex = installError;
             }
             finally
             {
@@ -220,8 +220,8 @@ namespace Calvirel.VelsaVex.Updater
         public UpdateType GetUpdateType()
         {
             UpdateType result = UpdateType.None;
-            string currentVersion = m_crurrentVersion.Replace(".","");
-            string[] itemsInCurrVersion = m_crurrentVersion.Split(new string[] { "." },
+            string currentVersion = m_currentVersion.Replace(".","");
+            string[] itemsInCurrVersion = m_currentVersion.Split(new string[] { "." },
                 StringSplitOptions.RemoveEmptyEntries);
             if (itemsInCurrVersion.Length != 3)
             {
@@ -280,7 +280,7 @@ namespace Calvirel.VelsaVex.Updater
                     result = UpdateType.None;
                     Trace.Information("No Update available");
                 }
-                upType = result;
+                m_updateType = result;
             }
             return result;
         }
@@ -288,11 +288,11 @@ namespace Calvirel.VelsaVex.Updater
         /// <summary>
         /// install the downloaded update patch
         /// </summary>
-        /// <param name="filepath">the downloaded file path</param>
-        private void InstallPatch(string filepath)
+        /// <param name="downloadFolder">the folder the update was downloaded to</param>
+        private void InstallPatch(string downloadFolder)
         {
             Debug.Assert(!string.IsNullOrEmpty(m_fileName), "unable to get the downloaded file");
-            string execPath = Path.Combine(filepath, m_fileName);
+            string execPath = Path.Combine(downloadFolder, m_fileName);
             try
             {
                 using (Process p = new Process())
@@ -422,11 +422,11 @@ namespace Calvirel.VelsaVex.Updater
 
         #region private members
 
-        private string m_crurrentVersion;
+        private string m_currentVersion;
         private string m_latestVersion;
         private string m_downloadURL;
         private string m_directoryPath;
-        private UpdateType upType;
+        private UpdateType m_updateType;
         private Thread m_downloadThread;
         private string m_updateServerUri;
 

@@ -84,19 +84,19 @@ namespace Calvirel.VelsaVex.Updater
 
                         foreach (string info in subInfo)
                         {
-                            string[] label = info.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
-                            Debug.Assert(label.Length >= 2, string.Format("Invalid data return from server: {0}", info));
-                            if (label.Length < 2)
+                            string[] pair = info.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                            Debug.Assert(pair.Length >= 2, string.Format("Invalid data return from server: {0}", info));
+                            if (pair.Length < 2)
                             {
                                 throw new DorneDorException(string.Format("Invalid data return from server: {0}", info));
                             }
-                            switch (label[0].Trim().ToLower())
+                            switch (pair[0].Trim().ToLower())
                             {
                                 case "updateversion": // lastest new version
-                                    m_latestVersion = HttpUtility.UrlDecode(label[1]);
+                                    m_latestVersion = HttpUtility.UrlDecode(pair[1]);
                                     break;
                                 case "url": // download url to the new version
-                                    m_downloadURL = HttpUtility.UrlDecode(label[1]);
+                                    m_downloadURL = HttpUtility.UrlDecode(pair[1]);
                                     break;
                                 default:
                                     Trace.Warning("Unknown information received from server: {0}", info);
