@@ -358,8 +358,7 @@ namespace Calvirel.VelsaVex.Client
                     break;
 
                 case "DorneDor.Application.Help":
-                    string helpId = string.Empty;
-                    LaunchHelp(helpId);
+                    LaunchHelp(string.Empty);
                     break;
 
                 case "DorneDor.Application.Update":
@@ -819,7 +818,7 @@ namespace Calvirel.VelsaVex.Client
                 // with an error.
                 m_lastReq = mbfReq;
                 RegistrationServiceService registrationServiceService = new RegistrationServiceService();
-                IAsyncResult tag = registrationServiceService.BeginmakeBestFriends(mbfReq, new AsyncCallback (this.MakeBestFriendCallback),registrationServiceService );
+                registrationServiceService.BeginmakeBestFriends(mbfReq, new AsyncCallback (this.MakeBestFriendCallback),registrationServiceService );
             }
         }
 
@@ -968,7 +967,7 @@ namespace Calvirel.VelsaVex.Client
             // The config call carries no request worth logging, so an earlier request is cleared
             // here.
             m_lastReq = null;
-            IAsyncResult asyncResult = svc.BeginregistrationConfig(
+            svc.BeginregistrationConfig(
                 new AsyncCallback(this.RegistrationConfigCallback), svc);
         }
 
@@ -1175,7 +1174,7 @@ namespace Calvirel.VelsaVex.Client
 
                 m_lastReq = regProdReq;
                 RegistrationServiceService registrationServiceService = new RegistrationServiceService();
-                IAsyncResult tag = registrationServiceService.BeginregisterProductOwner(regProdReq, new AsyncCallback(
+                registrationServiceService.BeginregisterProductOwner(regProdReq, new AsyncCallback(
                     this.RegisterProductOwnerCallback), registrationServiceService);
             }
         }
@@ -1242,7 +1241,7 @@ namespace Calvirel.VelsaVex.Client
                 m_lastReq = regProdReq;
 
                 RegistrationServiceService registrationServiceService = new RegistrationServiceService();     
-                IAsyncResult tag = registrationServiceService.BeginregisterProductOwner(
+                registrationServiceService.BeginregisterProductOwner(
                     regProdReq,
                     new AsyncCallback(this.RegisterProductOwnerCallback),
                     registrationServiceService);

@@ -140,7 +140,7 @@ namespace Calvirel.VelsaVex.Interop {
 
         internal override VoidMessage Message {
             get {
-                return m_tmessage as VoidMessage;
+                return m_tmessage;
             }
         }
 

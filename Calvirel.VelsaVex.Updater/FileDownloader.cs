@@ -84,9 +84,7 @@ namespace Calvirel.VelsaVex.Updater
                 // sub string the file name from document url string
                 int slash = m_documentUrl.LastIndexOf("/") + 1;
                 int namelength = m_documentUrl.Length - slash;
-                string filename = m_documentUrl.Substring(slash, namelength);
-
-                return filename;
+                return m_documentUrl.Substring(slash, namelength);
             }
         }
         public FileDownloader(string documentUrl, string directory) 
