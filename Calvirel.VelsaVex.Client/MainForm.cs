@@ -93,7 +93,7 @@ namespace Calvirel.VelsaVex.Client
                 
                 String targetPath = Path.Combine(
                     Path.GetDirectoryName(Assembly.GetEntryAssembly().Location),
-                     "DorneDor.swf");
+                     Constants.SWF_NAME_DORNEDOR);
 
                 // The movie is loaded from the folder of the running program, not from the working
                 // directory.
@@ -139,7 +139,7 @@ namespace Calvirel.VelsaVex.Client
             {
                 // WM_DEVICECHANGE is handled here and never passed to base.WndProc. Every other
                 // message goes to the base handler.
-                if (m.Msg == 0x0219) // WM_DEVICECHANGE
+                if (m.Msg == Interop.Device.WM_DEVICECHANGE)
                 {
                     IWndMsg wm = new MessageHelper(m);
                     // Only USB interface arrivals and removals are acted on. Other device-change
@@ -228,7 +228,7 @@ namespace Calvirel.VelsaVex.Client
                     }
                     else
                     {
-                        GoToFrame("WelcomeScreen");
+                        GoToFrame(FrameName.WELCOME_SCREEN);
                     }
                 }
                 else
@@ -240,7 +240,7 @@ namespace Calvirel.VelsaVex.Client
             }
             else
             {
-                GoToFrame("WelcomeScreen");
+                GoToFrame(FrameName.WELCOME_SCREEN);
             }
         }
         #endregion OnLoad, FlowStartup for Start Page Related
@@ -255,13 +255,13 @@ namespace Calvirel.VelsaVex.Client
                 FlashVoidApi voidApi;
                 switch (m_currentFrameName)
                 {
-                    case "FriendEnableNext":
-                    case "EnableNext":
-                        voidApi = new FlashVoidApi("Device.DisableNextButton");
+                    case FrameName.FRIEND_ENABLE_NEXT:
+                    case FrameName.ENABLE_NEXT:
+                        voidApi = new FlashVoidApi(FunctionName.DISABLE_NEXT_BUTTON);
                         voidApi.Invoke(m_flashPlayer);
                         break;
-                    case "CheckConnection":
-                        GoToFrame("AttachFriendDeviceScreen");
+                    case FrameName.CHECK_CONNECTION:
+                        GoToFrame(FrameName.ATTACH_FRIEND_DEVICE);
                         break;
                 }
             }
@@ -277,18 +277,18 @@ namespace Calvirel.VelsaVex.Client
 
                 switch (m_currentFrameName)
                 {
-                    case "EnableNext":
-                    case "FriendEnableNext":
-                        flashAPI = new FlashVoidApi("Device.EnableNextButton");
+                    case FrameName.ENABLE_NEXT:
+                    case FrameName.FRIEND_ENABLE_NEXT:
+                        flashAPI = new FlashVoidApi(FunctionName.ENABLE_NEXT_BUTTON);
                         flashAPI.Invoke(this.m_flashPlayer);
                         break;
-                    case "AttachDeviceScreen":
+                    case FrameName.ATTACH_DEVICE_SCREEN:
                         // Plugging in a device on an attach screen moves on to the matching screen
                         // with Next enabled.
-                        GoToFrame("EnableNext", true);
+                        GoToFrame(FrameName.ENABLE_NEXT, true);
                         break;
-                    case "AttachFriendDeviceScreen":
-                        GoToFrame("FriendEnableNext", true);
+                    case FrameName.ATTACH_FRIEND_DEVICE:
+                        GoToFrame(FrameName.FRIEND_ENABLE_NEXT, true);
                         break;
                 }
             }
@@ -316,17 +316,17 @@ namespace Calvirel.VelsaVex.Client
             {
                 // catch the application exception thrown from processMessages, then displays the error.
                 Trace.Error("Process Message exception", appEx);
-                ShowError("Dornedor.Win.Warn.Generic", appEx.Message);
+                ShowError(ErrorCode.WIN_WARNING_GENERIC, appEx.Message);
             }
             catch (ApplicationException ne)
             {
                 Trace.UnexpectedError(ne);
-                ShowError("Dornedor.Win.Err.Unexpected", ne.Message);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, ne.Message);
             }
             catch (Exception ee)
             {
                 Trace.UnexpectedError(ee);
-                ShowError("Dornedor.Win.Err.Unexpected", ee.Message);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, ee.Message);
             }
         }
 
@@ -344,97 +344,97 @@ namespace Calvirel.VelsaVex.Client
             // Changing a string on only one side stops that action from working.
             switch (action)
             {
-                case "DorneDor.Application.Exit":
+                case MessageCode.APP_EXIT:
                     // this will fire closing, which should fire the device detatch events.  Let's let that handle things.
                     Application.Exit();
                     break;
 
-                case "DorneDor.Application.Minimize":
+                case MessageCode.APP_MINIMIZE:
                     WindowState = FormWindowState.Minimized;
                     break;
 
-                case "DorneDor.Application.Barbie.Home":
+                case MessageCode.APP_BARBIE_HOME:
                     LaunchBrowser(Constants.BARBIE_HOME);
                     break;
 
-                case "DorneDor.Application.Help":
+                case MessageCode.APP_HELP:
                     LaunchHelp(string.Empty);
                     break;
 
-                case "DorneDor.Application.Update":
+                case MessageCode.APP_UPDATE:
                     this.DoUpdate();
                     break;
-                case "BGrils.Application.BeginClickMove":
+                case MessageCode.APP_BEGIN_CLICK_MOVE:
                     StartClickMove();
                     break;
-                case "BGrils.Application.EndClickMove":
+                case MessageCode.APP_END_CLICK_MOVE:
                     StopClickMove();
                     break;
                                                 
-                case "DorneDor.Screen.Device.Connected":
+                case MessageCode.DEVICE_CONNECTED:
                     DeviceDetected();
                     break;
 
-                case "DorneDor.Screen.UserType.Open":
+                case MessageCode.USERTYPE_OPEN:
                     Debug.Fail("USERTYPE_OPEN no supported");
                     break;
-                case "DorneDor.Screen.UserType.New":       
+                case MessageCode.USERTYPE_NEW_USER:       
                     OpenNewUserScreen();
                     break;
 
-                case "DorneDor.Screen.UserType.Old":
+                case MessageCode.USERTYPE_OLD_USER:
                     OpenExistingUserScreen();
                     break;
                     
-                case "DorneDor.Screen.UserType.SubmitNew":
+                case MessageCode.USERTYPE_NEW_SUBMIT:
                     NewUserSubmit();
                     break;
 
-                case "DorneDor.Screen.UserType.SubmitOld":
+                case MessageCode.USERTYPE_OLD_SUBMIT:
                     ExistingUserSubmit();
                     break;
 
-                case "DorneDor.Screen.Main.Open":
+                case MessageCode.MAIN_OPEN:
                     OpenMainScreen();
                     break;
 
-                case "BGrils.Screen.Main.LaunchIE":
+                case MessageCode.MAIN_LAUNCH_IE:
                     GoOnline();
                     break;
 
-                case "DorneDor.Screen.Main.LaunchWMP":
+                case MessageCode.MAIN_LAUNCH_WMP:
                     LaunchWMP();
                     break;
 
-                case "DorneDor.Screen.Friend.Open":
+                case MessageCode.FRIEND_OPEN:
                     OpenBestFriendScreen();
                     break;
 
-                case "DorneDor.Screen.Friend.Submit":
+                case MessageCode.FRIEND_SUBMIT:
                     MakeBestFriend();
                     break;
 
-                case "DorneDor.Screen.Options.Open":
+                case MessageCode.OPTIONS_OPEN:
                     OpenOptionsScreen();
                     break;
 
-                case "DorneDor.Screen.Options.About":
+                case MessageCode.OPTIONS_ABOUT:
                     this.OpenAboutScreen();
                     break;
 
-                case "DorneDor.Screen.Options.LaunchArcobat":
+                case MessageCode.OPTIONS_LAUNCH_ARCOBAT:
                     this.OpenHelp();
                     break;
 
-                case "DorneDor.Screen.Options.Close":
+                case MessageCode.OPTIONS_CLOSE:
                     CloseOptionScreen();
                     break;
 
-                case "DorneDor.Screen.Welcome.Open":
+                case MessageCode.WELCOME_OPEN:
                     StartRegistration();
                     break;
                     
-                case "DorneDor.Screen.Welcome.Next":
+                case MessageCode.WELCOME_NEXT:
                     OpenUserTypeScreen();                    
                     break;
 
@@ -450,16 +450,16 @@ namespace Calvirel.VelsaVex.Client
         {
             switch (m_currentFrameName)
             {
-                case "EnableNext":
+                case FrameName.ENABLE_NEXT:
                     OpenUserTypeScreen();
                     break;
                 
-                case "FriendEnableNext":
+                case FrameName.FRIEND_ENABLE_NEXT:
                     if (Util.Windows.IsConnectedToInternet())
-                        GoToFrame("BestFriendScreen", true);
+                        GoToFrame(FrameName.BEST_FRIEND_SCREEN, true);
                     else
                     {
-                        ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_INTERNET_CONNECTION);
+                        ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_INTERNET_CONNECTION);
                         OpenMainScreen();
                     }
                     break;
@@ -477,7 +477,7 @@ namespace Calvirel.VelsaVex.Client
             // The current frame name is recorded only here. The USB handlers and DeviceDetected
             // switch on this value, so a screen changed by other Flash calls is not seen by them.
             m_currentFrameName = screenName;
-            FlashVoidApi voidApi = new FlashVoidApi("Common.GoToScreen");
+            FlashVoidApi voidApi = new FlashVoidApi(FunctionName.GO_TO_SCREEN);
             voidApi.DefineStringArgument(screenName);
             voidApi.DefineBooleanArgument(play);
             voidApi.Invoke(m_flashPlayer);            
@@ -540,7 +540,7 @@ namespace Calvirel.VelsaVex.Client
                 else
                 {
                     // Display error message from flash
-                    ShowError("Dornedor.Win.Err.Generic", e.Error.Message);
+                    ShowError(ErrorCode.WIN_ERROR_GENERIC, e.Error.Message);
                 }
             }
        }
@@ -570,7 +570,7 @@ namespace Calvirel.VelsaVex.Client
             {
                 Trace.Error("Launch WMPLAYER Failed.", e);
                 System.Diagnostics.Debug.Fail("Failed to launch WMP", e.ToString());
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_LAUNCH_WMPLAYER);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_LAUNCH_WMPLAYER);
             }
         }
 
@@ -593,7 +593,7 @@ namespace Calvirel.VelsaVex.Client
             {
                 Trace.Error("Launch AdobeReader failed.", e);
                 System.Diagnostics.Debug.Fail("Failed to launch Acrobat Reader", e.ToString());
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_LAUNCH_ARCOBAT);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_LAUNCH_ARCOBAT);
             }
         }
                
@@ -610,13 +610,13 @@ namespace Calvirel.VelsaVex.Client
             switch (applicationType)
             {
                 case ApplicationType.BROWSER:
-                    appKey = lmKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\IEXPLORE.EXE");
+                    appKey = lmKey.OpenSubKey(Constants.IE_REG_PATH);
                     break;
                 case ApplicationType.WMPLAYER:
-                    appKey = lmKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\wmplayer.exe");
+                    appKey = lmKey.OpenSubKey(Constants.WMPLAYER_REG_PATH);
                     break;
                 case ApplicationType.ADOBEREADER:
-                    appKey = lmKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\AcroRd32.exe");
+                    appKey = lmKey.OpenSubKey(Constants.ADOBEREADER_REG_PATH);
                     break;
                 default:
                     throw new NotImplementedException();
@@ -673,9 +673,9 @@ namespace Calvirel.VelsaVex.Client
 
                     // When the user came from category screen and device event has been "new device attached" event, we need to reload the dialogue
                     // regardless if there is a reset data.
-                    if (device.IsNewBestFriendExist && m_currentFrameName != "Greeting")
+                    if (device.IsNewBestFriendExist && m_currentFrameName != FrameName.GREETING)
                     {
-                        FlashVoidApi voidApi = new FlashVoidApi("Main.GreetingBestFriend");
+                        FlashVoidApi voidApi = new FlashVoidApi(FunctionName.NEW_BEST_FRIEND);
                         voidApi.Invoke(m_flashPlayer);
                         // Clears the flag on the device, so the greeting is shown only once per
                         // new best friend.
@@ -686,12 +686,12 @@ namespace Calvirel.VelsaVex.Client
             catch (DeviceException e)
             {
                 Trace.Error("Failed to reset best friend data on device", e);
-                ShowError("Dornedor.Win.Err.Device", e.ToString());
+                ShowError(ErrorCode.WIN_ERROR_DEVICE, e.ToString());
             }
             finally
             {
                 // The main screen always opens, even if reading or resetting the device failed.
-                GoToFrame("MainScreen");
+                GoToFrame(FrameName.MAIN_SCREEN);
             }
         }
 
@@ -701,7 +701,7 @@ namespace Calvirel.VelsaVex.Client
 
             /// HACK for 4747, when we are on the greeting screen, we need to close that screen to get back to 
             /// the main screen.  This is a timming issue.
-            if (this.m_currentFrameName == "Greeting")
+            if (this.m_currentFrameName == FrameName.GREETING)
             {
                 OpenMainScreen();
             }
@@ -710,19 +710,19 @@ namespace Calvirel.VelsaVex.Client
         private void MainNext()
         {
             if (Util.Windows.IsConnectedToInternet())
-                GoToFrame("BestFriendScreen");
+                GoToFrame(FrameName.BEST_FRIEND_SCREEN);
         }
 
         private void LaunchHelp(string helpId)
         {
-            FlashVoidApi voidApi = new FlashVoidApi("Application.OpenHelpScreen");
+            FlashVoidApi voidApi = new FlashVoidApi(FunctionName.OPEN_HELP_SCREEN);
             voidApi.Invoke(m_flashPlayer);
 
         }
 
         private void MainBack()
         {
-            GoToFrame("start");
+            GoToFrame(FrameName.START);
         }
 
         #endregion Main Page Handler
@@ -739,23 +739,23 @@ namespace Calvirel.VelsaVex.Client
                 if (Util.Windows.IsConnectedToInternet())
                 {
                     // It is to avoid the flash call become BestFriend screens and other screens.
-                    voidApi = new FlashVoidApi("Main.HideMainScreen");
+                    voidApi = new FlashVoidApi(FunctionName.HIDE_MAIN_SCREEN);
                     voidApi.Invoke(m_flashPlayer);
-                    GoToFrame("BestFriendScreen", true);
+                    GoToFrame(FrameName.BEST_FRIEND_SCREEN, true);
                 }
                 else
                 {
-                    ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_INTERNET_CONNECTION);
+                    ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_INTERNET_CONNECTION);
                     OpenMainScreen();
                 }
             }
             else
             {
                 // It is to avoid the flash call become BestFriend screens and other screens.
-                voidApi = new FlashVoidApi("Main.HideMainScreen");
+                voidApi = new FlashVoidApi(FunctionName.HIDE_MAIN_SCREEN);
                 voidApi.Invoke(m_flashPlayer);
                 // When device is not attached, go to installation screen
-                GoToFrame("AttachFriendDeviceScreen", true);
+                GoToFrame(FrameName.ATTACH_FRIEND_DEVICE, true);
             }
 
         }
@@ -763,13 +763,13 @@ namespace Calvirel.VelsaVex.Client
         private void MakeBestFriend()
         {
             // Get values from flash and do some sanity checks
-            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>("Registration.GetScreenName");
+            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_SCREENNAME);
             m_screenName = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetPassword");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_PASSWORD);
             string pwd = strApi.Invoke(m_flashPlayer);
             
-            strApi = new FlashTypedApi<string,StringMessage>("BestFriend.GetFriendScreenName");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_FRIEND_NAME);
             m_friendName = strApi.Invoke(m_flashPlayer);
 
 
@@ -787,19 +787,19 @@ namespace Calvirel.VelsaVex.Client
             // Screen names and passwords share one rule: 6 to 13 characters with no spaces.
             if (!ValidateScreenNamePwd(m_screenName ))
             {
-                ShowError("Dornedor.Win.Err.Input", Resources.ERROR_SCREEN_NAME_RULE);
+                ShowError(ErrorCode.WIN_ERROR_INPUT, Resources.ERROR_SCREEN_NAME_RULE);
             }
             else if (!ValidateScreenNamePwd(pwd))
             {
-                ShowError("Dornedor.Win.Err.Input", Resources.ERROR_PASSWORD_RULE);
+                ShowError(ErrorCode.WIN_ERROR_INPUT, Resources.ERROR_PASSWORD_RULE);
             }
             else if (!ValidateScreenNamePwd(m_friendName))
             {
-                ShowError("Dornedor.Win.Err.Input", Resources.ERROR_SCREEN_NAME_RULE);
+                ShowError(ErrorCode.WIN_ERROR_INPUT, Resources.ERROR_SCREEN_NAME_RULE);
             }
             else if (m_friendDevice == null || !m_friendDevice.IsRegistered)
             {
-                ShowError("Dornedor.Win.Err.Input", Resources.ERROR_FRIEND_NOT_REGISTER); // They are NOT registered!
+                ShowError(ErrorCode.WIN_ERROR_INPUT, Resources.ERROR_FRIEND_NOT_REGISTER); // They are NOT registered!
             }
             else
             {
@@ -861,16 +861,16 @@ namespace Calvirel.VelsaVex.Client
                      }
                      else
                      {
-                         this.ShowError("Dornedor.Win.Warn.Generic", Resources.WARN_MAKE_FRIEND_SUCCESS_NO_DEVICE);
+                         this.ShowError(ErrorCode.WIN_WARNING_GENERIC, Resources.WARN_MAKE_FRIEND_SUCCESS_NO_DEVICE);
                      }
 
-                     FlashVoidApi voidApi = new FlashVoidApi("BestFriend.SetGreetingMessage");
+                     FlashVoidApi voidApi = new FlashVoidApi(FunctionName.BEST_FRIEND_GREETING);
                      voidApi.DefineStringArgument(m_screenName);
                      voidApi.DefineStringArgument (m_friendName);
                      voidApi.Invoke(m_flashPlayer);
 
                      /// All went well
-                     this.GoToFrame ("Greeting", true);
+                     this.GoToFrame (FrameName.GREETING, true);
                 }
                 else
                 {
@@ -883,7 +883,7 @@ namespace Calvirel.VelsaVex.Client
                             sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Generic", sb.ToString());
+                        ShowError(ErrorCode.WIN_ERROR_GENERIC, sb.ToString());
                     }
                     else
                     {
@@ -891,7 +891,7 @@ namespace Calvirel.VelsaVex.Client
                         Debug.Fail("Failed to makeBestFriend without errorCode");
                         Trace.Error("Failed to makeBestFriend without errorCode");
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_MAKE_BEST_FRIEND_CALL);
+                        ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_MAKE_BEST_FRIEND_CALL);
                     }
                     // The failed request is logged after the user has been shown the error.
                     LogFailedRequest();
@@ -900,7 +900,7 @@ namespace Calvirel.VelsaVex.Client
             catch (DeviceException e)
             {
                 Trace.Error("Failed to store best friend data to device", e);
-                ShowError("Dornedor.Win.Err.Device", e.ToString());
+                ShowError(ErrorCode.WIN_ERROR_DEVICE, e.ToString());
             }
             catch (WebException ex)
             {
@@ -909,18 +909,18 @@ namespace Calvirel.VelsaVex.Client
                 if (ex.Status == WebExceptionStatus.RequestCanceled)
                 {
                     Trace.Error("Make best friend web service call cancelled", ex);
-                    ShowError("Dornedor.Win.Warn.WsCancel", Resources.WARN_WS_CANCEL_BEST_FRIEND);
+                    ShowError(ErrorCode.WIN_WARNING_WSCANCEL, Resources.WARN_WS_CANCEL_BEST_FRIEND);
                 }
                 else
                 {
                     Trace.Error("Make best friend web service call failed", ex);
-                    ShowError("Dornedor.Win.Err.WsFail", Resources.ERROR_WS_FAIL_BEST_FRIEND);
+                    ShowError(ErrorCode.WIN_ERROR_WSFAIL, Resources.ERROR_WS_FAIL_BEST_FRIEND);
                 }
             }
             catch (Exception e)
             {
                 Trace.Error("Unexpected exception during make best friend callback", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_MAKE_BEST_FRIEND_CALL);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_MAKE_BEST_FRIEND_CALL);
             }
         }
         #endregion beset friend method
@@ -933,12 +933,12 @@ namespace Calvirel.VelsaVex.Client
             // skipped.
             if (IsDorneDorAttached())
             {
-                GoToFrame("EnableNext", true);
+                GoToFrame(FrameName.ENABLE_NEXT, true);
             }
             else
             {
                 //Go to install device frame
-                GoToFrame("AttachDeviceScreen", true);
+                GoToFrame(FrameName.ATTACH_DEVICE_SCREEN, true);
             }
         }
 
@@ -949,7 +949,7 @@ namespace Calvirel.VelsaVex.Client
         internal void ShowError(string id, string msg)
         {
             Trace.Information("Flash error message id: {0}, description: {1}", id, msg);
-            FlashVoidApi msgApi = new FlashVoidApi("Common.ShowError");
+            FlashVoidApi msgApi = new FlashVoidApi(FunctionName.SHOW_ERROR);
             msgApi.DefineStringArgument(id);
             msgApi.DefineStringArgument(msg);
             msgApi.Invoke(m_flashPlayer);
@@ -957,7 +957,7 @@ namespace Calvirel.VelsaVex.Client
 
         private void OpenUserTypeScreen()
         {
-            GoToFrame("UserTypeScreen", true);
+            GoToFrame(FrameName.USER_TYPE_SCREEN, true);
         }
 
         private void OpenNewUserScreen()
@@ -992,7 +992,7 @@ namespace Calvirel.VelsaVex.Client
                     // Add age group to menu
                     foreach (AgeGroup age in resp.ageGroups)
                     {
-                        FlashVoidApi ageApi = new FlashVoidApi("Registration.AddAgeGroup");
+                        FlashVoidApi ageApi = new FlashVoidApi(FunctionName.ADD_AGE_GROUP);
                         // Entries with a null id are skipped and logged, so the menu shows only
                         // the entries that have an id. A null name is sent as an empty string.
                         if (age.id != null)
@@ -1012,7 +1012,7 @@ namespace Calvirel.VelsaVex.Client
                     // Add secret question to menu
                     foreach (SecretQuestion question in resp.secretQuestions)
                     {
-                        FlashVoidApi qApi = new FlashVoidApi("Registration.AddQuestion");
+                        FlashVoidApi qApi = new FlashVoidApi(FunctionName.ADD_QUESTION);
                         // Questions with a null id are skipped in the same way as age groups.
                         if (question.id != null)
                         {
@@ -1029,7 +1029,7 @@ namespace Calvirel.VelsaVex.Client
                         }
                    }
                     // Go the new user screen
-                    GoToFrame("NewUserScreen", true);
+                    GoToFrame(FrameName.NEW_USER_SCREEN, true);
                 }
                 else
                 {
@@ -1042,7 +1042,7 @@ namespace Calvirel.VelsaVex.Client
                             sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Generic", sb.ToString());
+                        ShowError(ErrorCode.WIN_ERROR_GENERIC, sb.ToString());
                     }
                     else
                     {
@@ -1050,7 +1050,7 @@ namespace Calvirel.VelsaVex.Client
                         Debug.Fail("Failed to get registration configuration without errorCode");
                         Trace.Error("Failed to get registration configuration without errorCode");
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTRATION_CONFIG);
+                        ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTRATION_CONFIG);
                     }
                     LogFailedRequest();
                 }
@@ -1060,56 +1060,56 @@ namespace Calvirel.VelsaVex.Client
                 if (ex.Status == WebExceptionStatus.RequestCanceled)
                 {
                     Trace.Error("Registration config web service call cancelled", ex);
-                    ShowError("Dornedor.Win.Warn.WsCancel", Resources.WARN_WS_CANCEL_REG_CONFIG);
+                    ShowError(ErrorCode.WIN_WARNING_WSCANCEL, Resources.WARN_WS_CANCEL_REG_CONFIG);
                 }
                 else
                 {
                     Trace.Error("Registration config web service call failed", ex);
-                    ShowError("Dornedor.Win.Err.WsFail", Resources.ERROR_WS_FAIL_REG_CONFIG);
+                    ShowError(ErrorCode.WIN_ERROR_WSFAIL, Resources.ERROR_WS_FAIL_REG_CONFIG);
                 }
             }
             catch (Exception e)
             {
                 Trace.Error("Unexpected exception during registrationConfig callback", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTRATION_CONFIG);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTRATION_CONFIG);
             }
         }
 
         private void OpenExistingUserScreen()
         {
-            GoToFrame("ExistingUserScreen", true);
+            GoToFrame(FrameName.EXISTING_USER_SCREEN, true);
         }
 
         private void NewUserSubmit()
         {
             // Get values from flash and do some sanity checks
-            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode1");
+            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE1);
             string regCode1 = strApi.Invoke(m_flashPlayer);
 
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode2");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE2);
             string regCode2 = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode3");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE3);
             string regCode3 = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode4");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE4);
             string regCode4 = strApi.Invoke(m_flashPlayer);
 
             // Four 5-character parts are joined without separators. For example, ABCDE, FGHIJ,
             // KLMNO and PQRST become the 20-character code "ABCDEFGHIJKLMNOPQRST".
             m_regCode = string.Format("{0}{1}{2}{3}", regCode1, regCode2, regCode3, regCode4);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetScreenName");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_SCREENNAME);
             m_screenName = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetPassword");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_PASSWORD);
             string pwd = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetConfirmPwd");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_CONFIRMPWD);
             string pwdRepeat = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetAnswer");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_ANSWER);
             string answer = strApi.Invoke(m_flashPlayer);
 
 
@@ -1117,10 +1117,10 @@ namespace Calvirel.VelsaVex.Client
             System.Diagnostics.Debug.WriteLine("RegCode: [" + m_regCode + "]");
             System.Diagnostics.Debug.WriteLine("screenName: [" + m_screenName + "]");
 
-            FlashTypedApi<int, NumberMessage> intFlashApi = new FlashTypedApi<int, NumberMessage>("Registration.GetQuestion");
+            FlashTypedApi<int, NumberMessage> intFlashApi = new FlashTypedApi<int, NumberMessage>(FunctionName.GET_QUESTION);
             int question = intFlashApi.Invoke(m_flashPlayer);
 
-            intFlashApi = new FlashTypedApi<int, NumberMessage>("Registration.GetAge");
+            intFlashApi = new FlashTypedApi<int, NumberMessage>(FunctionName.GET_AGE);
             int age = intFlashApi.Invoke(m_flashPlayer);
 
             System.Diagnostics.Debug.WriteLine("question: " + question.ToString() + "]");
@@ -1130,31 +1130,31 @@ namespace Calvirel.VelsaVex.Client
             // checked first, then the check byte, then the passwords.
             if (!ValidateRegistrationCode(regCode1, regCode2, regCode3, regCode4))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_REGISTRATION_CODE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_REGISTRATION_CODE);
             }
             else if (!Crypto.ValidateRegistrationCode(this.m_regCode))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_REGISTRATION_CODE_CHECKBYTE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_REGISTRATION_CODE_CHECKBYTE);
             }
             else if (String.Compare(pwd, pwdRepeat, false) != 0)
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_PASSWORD_INCONSISTENT);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_PASSWORD_INCONSISTENT);
             }
             else if (!ValidateScreenNamePwd(this.m_screenName))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_SCREEN_NAME_RULE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_SCREEN_NAME_RULE);
             }
             else if (!ValidateScreenNamePwd(pwd))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_PASSWORD_RULE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_PASSWORD_RULE);
             }
             else if (!ValidatePwdReminderAnswer(answer))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_EMPTY_ANSWER);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_EMPTY_ANSWER);
             }
             else if (string.IsNullOrEmpty(this.m_regCode))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_EMPTY_REG_CODE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_EMPTY_REG_CODE);
             }
             else
             {
@@ -1182,24 +1182,24 @@ namespace Calvirel.VelsaVex.Client
         private void ExistingUserSubmit()
         {
             // Get values from flash and do some sanity checks
-            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode1");
+            FlashTypedApi<string, StringMessage> strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE1);
             string regCode1 = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode2");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE2);
             string regCode2 = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode3");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE3);
             string regCode3 = strApi.Invoke(m_flashPlayer);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetRegCode4");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_REG_CODE4);
             string regCode4 = strApi.Invoke(m_flashPlayer);
 
             m_regCode = string.Format("{0}{1}{2}{3}", regCode1, regCode2, regCode3, regCode4);
 
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetScreenName");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_SCREENNAME);
             
             m_screenName = strApi.Invoke(m_flashPlayer);
-            strApi = new FlashTypedApi<string,StringMessage>("Registration.GetPassword");
+            strApi = new FlashTypedApi<string,StringMessage>(FunctionName.GET_PASSWORD);
             string pwd = strApi.Invoke(m_flashPlayer);
             
 	        Trace.Information("Registering existing user {0}...", m_screenName);
@@ -1208,23 +1208,23 @@ namespace Calvirel.VelsaVex.Client
 
             if (!ValidateRegistrationCode(regCode1, regCode2, regCode3, regCode4))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_REGISTRATION_CODE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_REGISTRATION_CODE);
             }
             else if (!Crypto.ValidateRegistrationCode(this.m_regCode))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_REGISTRATION_CODE_CHECKBYTE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_REGISTRATION_CODE_CHECKBYTE);
             }
             else if (!ValidateScreenNamePwd(this.m_screenName))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_SCREEN_NAME_RULE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_SCREEN_NAME_RULE);
             }
             else if (!ValidateScreenNamePwd(pwd))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_PASSWORD_RULE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_PASSWORD_RULE);
             }
             else if (string.IsNullOrEmpty(this.m_regCode))
             {
-                ShowError("Dornedor.Win.Err.Generic", Resources.ERROR_EMPTY_REG_CODE);
+                ShowError(ErrorCode.WIN_ERROR_GENERIC, Resources.ERROR_EMPTY_REG_CODE);
             }
             else
             {
@@ -1293,12 +1293,12 @@ namespace Calvirel.VelsaVex.Client
                     }
                     else
                     {
-                        this.ShowError("Dornedor.Win.Warn.Generic", Resources.WARN_REGISTRATION_SUCCESS_NO_DEVICE);
+                        this.ShowError(ErrorCode.WIN_WARNING_GENERIC, Resources.WARN_REGISTRATION_SUCCESS_NO_DEVICE);
                     }
 
                     // Success goes straight to the main screen, even when the hash could not be
                     // written to a device.
-                    this.GoToFrame("MainScreen");
+                    this.GoToFrame(FrameName.MAIN_SCREEN);
                 }
                 else
                 {
@@ -1310,7 +1310,7 @@ namespace Calvirel.VelsaVex.Client
                             sb.AppendLine(Error.Translate(m));
                         }
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Generic", sb.ToString());
+                        ShowError(ErrorCode.WIN_ERROR_GENERIC, sb.ToString());
                     }
                     else
                     {
@@ -1318,7 +1318,7 @@ namespace Calvirel.VelsaVex.Client
                         Debug.Fail("Failed to register product owner without errorCode");
                         Trace.Error("Failed to register product owner without errorCode");
                         // Display error message from flash
-                        ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTER_PRODUCT);
+                        ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTER_PRODUCT);
                     }
                     LogFailedRequest();
                 }
@@ -1326,35 +1326,35 @@ namespace Calvirel.VelsaVex.Client
             catch (RegistryException e)
             {
                 Trace.Error("Failed to register user to the machine", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTER_PRODUCT);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTER_PRODUCT);
             }
             catch (DeviceException e)
             {
                 Trace.Error("Failed to register user to device", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTER_PRODUCT);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTER_PRODUCT);
             }
             catch (DorneDorException e)
             {
                 Trace.Error("Failed to register user to the machine", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTER_PRODUCT);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTER_PRODUCT);
             }
             catch (WebException ex)
             {
                 if (ex.Status == WebExceptionStatus.RequestCanceled)
                 {
                     Trace.Error("Register product owner web service call cancelled", ex);
-                    ShowError("Dornedor.Win.Warn.WsCancel", Resources.WARN_WS_CANCEL_REGISTRATION);
+                    ShowError(ErrorCode.WIN_WARNING_WSCANCEL, Resources.WARN_WS_CANCEL_REGISTRATION);
                 }
                 else
                 {
                     Trace.Error("Register product owner web service call failed", ex);
-                    ShowError("Dornedor.Win.Err.WsFail", Resources.ERROR_WS_FAIL_REGISTRATION);
+                    ShowError(ErrorCode.WIN_ERROR_WSFAIL, Resources.ERROR_WS_FAIL_REGISTRATION);
                 }
             }
             catch (Exception e)
             {
                 Trace.Error("Unexpected exception during register product owner callback", e);
-                ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_REGISTER_PRODUCT);
+                ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_REGISTER_PRODUCT);
             }
         }
 
@@ -1391,13 +1391,13 @@ namespace Calvirel.VelsaVex.Client
 
         private void OpenOptionsScreen()
         {
-            FlashVoidApi voidApi = new FlashVoidApi("Options.OpenOptionsScreen");
+            FlashVoidApi voidApi = new FlashVoidApi(FunctionName.OPEN_OPTIONS_SCREEN);
             voidApi.Invoke(m_flashPlayer);
         }
 
         private void CloseOptionScreen()
         {
-            FlashVoidApi voidApi = new FlashVoidApi("Options.CloseOptionsScreen");
+            FlashVoidApi voidApi = new FlashVoidApi(FunctionName.CLOSE_OPTIONS_SCREEN);
             voidApi.Invoke(m_flashPlayer);    
         }
 

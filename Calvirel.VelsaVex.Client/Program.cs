@@ -49,7 +49,7 @@ namespace Calvirel.VelsaVex.Client
                 // resort.
                 try
                 {
-                    client.ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_UNEXPECTED);
+                    client.ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_UNEXPECTED);
                 }
                 catch (Exception error)
                 {
@@ -74,7 +74,7 @@ namespace Calvirel.VelsaVex.Client
             {
                 try
                 {
-                    client.ShowError("Dornedor.Win.Err.Unexpected", Resources.ERROR_UNEXPECTED);
+                    client.ShowError(ErrorCode.WIN_ERROR_UNEXPECT, Resources.ERROR_UNEXPECTED);
                 }
                 catch (Exception error)
                 {

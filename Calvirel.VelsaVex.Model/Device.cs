@@ -333,9 +333,9 @@ namespace Calvirel.VelsaVex.Model
                 {
                     // try again with a large buffer
                     int errorCode = Marshal.GetLastWin32Error();
-                    // Only 122 triggers a retry. Any other failure falls through and returns the
-                    // buffer contents as they stand, with no exception.
-                    if(errorCode == 122) // ERROR_INSUFFICIENT_BUFFER
+                    // Only ERROR_INSUFFICIENT_BUFFER triggers a retry. Any other failure falls
+                    // through and returns the buffer contents as they stand, with no exception.
+                    if(errorCode == Interop.Windows.ERROR_INSUFFICIENT_BUFFER)
                     {
                         // The buffer is resized to the length reported by the first call.
                         sbPathNames = new StringBuilder((int)retLength);

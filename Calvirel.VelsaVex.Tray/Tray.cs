@@ -50,7 +50,7 @@ namespace Calvirel.VelsaVex.Tray
         {
             try
             {
-                if (m.Msg == 0x0219) // WM_DEVICECHANGE
+                if (m.Msg == Interop.Device.WM_DEVICECHANGE)
                 {
                     IWndMsg wnd = new MessageHelper(m);
                     // Only the arrival of a USB device interface starts the app. Removals and
@@ -190,7 +190,7 @@ namespace Calvirel.VelsaVex.Tray
             }
 
             // Register active object
-            rot.Register(1, this, moniker);
+            rot.Register(ROT_CONSTANT.ROTFLAGS_REGISTRATIONKEEPSALIVE, this, moniker);
         }
 
         #region Implementation of IQueryCancelAutoPlay
