@@ -316,10 +316,10 @@ namespace Calvirel.VelsaVex.Model
         {
             get
             {
-                StringBuilder sbRootPath = new StringBuilder(1024);
+                StringBuilder sbVolumeName = new StringBuilder(1024);
                 // The trailing backslash is appended because a mount point path must end with one.
                 // The return value is not checked, so on failure the buffer stays as it was.
-                Interop.Device.GetVolumeNameForVolumeMountPoint(m_path + @"\", sbRootPath, sbRootPath.Capacity);
+                Interop.Device.GetVolumeNameForVolumeMountPoint(m_path + @"\", sbVolumeName, sbVolumeName.Capacity);
             
                 uint pathNamesLen = 1024;
                 uint retLength = 0;
@@ -328,7 +328,7 @@ namespace Calvirel.VelsaVex.Model
                 
                 // The volume name from the previous call is the input here; retLength receives the
                 // size needed when the buffer is too small.
-                bool ret = Interop.Device.GetVolumePathNamesForVolumeName(sbRootPath.ToString(), sbPathNames, pathNamesLen, ref retLength);
+                bool ret = Interop.Device.GetVolumePathNamesForVolumeName(sbVolumeName.ToString(), sbPathNames, pathNamesLen, ref retLength);
                 if(!ret)
                 {
                     // try again with a large buffer
@@ -339,7 +339,7 @@ namespace Calvirel.VelsaVex.Model
                     {
                         // The buffer is resized to the length reported by the first call.
                         sbPathNames = new StringBuilder((int)retLength);
-                        ret = Interop.Device.GetVolumePathNamesForVolumeName(sbRootPath.ToString(), sbPathNames, retLength, ref retLength);
+                        ret = Interop.Device.GetVolumePathNamesForVolumeName(sbVolumeName.ToString(), sbPathNames, retLength, ref retLength);
                         if(!ret)
                             throw new Win32Exception(Marshal.GetLastWin32Error());
                     }
