@@ -85,7 +85,6 @@ namespace Calvirel.VelsaVex.Updater
                         foreach (string info in subInfo)
                         {
                             string[] pair = info.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
-                            Debug.Assert(pair.Length >= 2, string.Format("Invalid data return from server: {0}", info));
                             if (pair.Length < 2)
                             {
                                 throw new DorneDorException(string.Format("Invalid data return from server: {0}", info));
